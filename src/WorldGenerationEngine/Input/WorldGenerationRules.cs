@@ -630,10 +630,10 @@ namespace WorldGenerationEngine.Input
         {
             {
                 List<string> ext = new List<string>() { ".xml" };
-                List<string> files = Directory.GetFiles(global::Utils.GetGameDir("Data/Prefabs"), "*.*", SearchOption.TopDirectoryOnly).Where(s => ext.Contains(Path.GetExtension(s))).ToList();
+                List<string> files = Directory.GetFiles(global::Utils.GetGameDir("Data/Prefabs"), "*.*", SearchOption.TopDirectoryOnly).Where(s => ext.Contains(System.IO.Path.GetExtension(s))).ToList();
                 for (int i = 0; i < files.Count; i++)
                 {
-                    string name = Path.GetFileName(files[i]);
+                    string name = System.IO.Path.GetFileName(files[i]);
                     // Everything from the first dot on is cut off, so a file named "a.b.xml" loads
                     // as "a".
                     name = name.Remove(name.IndexOf('.'));

@@ -1,0 +1,11 @@
+using MusicUtils.Enums;
+
+namespace DynamicMusic
+{
+    public interface IThreatLevel
+    {
+        ThreatLevelType Category { get; }
+
+        float Numeric { get; set; }
+    }
+}

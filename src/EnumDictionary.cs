@@ -1,0 +1,5 @@
+using System.Collections.Generic;
+
+public class EnumDictionary<TKey, TValue> : Dictionary<TKey, TValue>
+{
+}

@@ -1,0 +1,6 @@
+public enum EnumEntityStunType
+{
+	None,
+	Prone,
+	Kneel
+}

@@ -1,0 +1,6 @@
+public enum EnumGameState
+{
+	None,
+	MainMenu,
+	Game
+}

@@ -1,0 +1,8 @@
+public enum EnumGameStats
+{
+	ShowWindow,
+	GameState,
+	ShowZombieCounter,
+	EnemyCount,
+	ZombieHordeMeter
+}

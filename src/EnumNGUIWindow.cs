@@ -1,0 +1,9 @@
+public enum EnumNGUIWindow
+{
+	VoiceTalkEnabled,
+	ZombieCounter,
+	ZombieCounterLabel,
+	InfoText,
+	TooltipLine,
+	TooltipTexture
+}

@@ -1,0 +1,4 @@
+public interface IOnAnimatorIKCallback
+{
+	void OnAnimatorIK(int _layerIndex);
+}

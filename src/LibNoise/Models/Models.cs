@@ -1,0 +1,4 @@
+// Imported by GenerationManager; no type of it is used yet.
+namespace LibNoise.Models
+{
+}

@@ -1,0 +1,4 @@
+// Imported by the dynamic music files; the global Log serves them.
+namespace LogLibrary
+{
+}

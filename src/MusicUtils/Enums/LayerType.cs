@@ -1,0 +1,8 @@
+namespace MusicUtils.Enums
+{
+    public enum LayerType
+    {
+        Primary,
+        Secondary
+    }
+}

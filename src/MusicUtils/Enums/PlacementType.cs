@@ -1,0 +1,9 @@
+namespace MusicUtils.Enums
+{
+    public enum PlacementType
+    {
+        Begin,
+        Loop,
+        End
+    }
+}

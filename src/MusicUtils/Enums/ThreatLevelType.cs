@@ -1,0 +1,10 @@
+namespace MusicUtils.Enums
+{
+    public enum ThreatLevelType
+    {
+        Exploration,
+        Suspense,
+        CombatReady,
+        Combat
+    }
+}

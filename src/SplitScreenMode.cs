@@ -1,0 +1,6 @@
+public enum SplitScreenMode
+{
+	Off,
+	Horizontal,
+	Vertical
+}

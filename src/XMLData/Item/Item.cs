@@ -1,0 +1,4 @@
+// Imported by the HUD; no type of it is used yet.
+namespace XMLData.Item
+{
+}
