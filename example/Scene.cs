@@ -76,13 +76,16 @@ public class Scene
 		ui.SetActive(true);
 		scene.GameManager.SetWorld(scene.World);
 
-		scene.Zombie = CreateZombie();
+		scene.Zombie = CreateZombie<AvatarZombie01Controller>();
 		scene.Light = CreateLight();
 		return scene;
 	}
 
-	/// <summary>A zombie entity whose model has the bones and gore anchors the controllers look up.</summary>
-	public static AvatarZombie01Controller CreateZombie()
+	/// <summary>
+	/// A zombie entity whose model has the bones and gore anchors the controllers look up, and a
+	/// ragdoll's joint, body and collider on each upper limb.
+	/// </summary>
+	public static T CreateZombie<T>() where T : AvatarZombie01Controller
 	{
 		GameObject zombie = new GameObject("Zombie");
 		zombie.AddComponent<EntityAlive>();
@@ -100,7 +103,7 @@ public class Scene
 		tagged(neck, "L_HeadGore");
 		foreach (string side in new[] { "Left", "Right" })
 		{
-			GameObject arm = child(spine1, side + "Arm");
+			GameObject arm = ragdoll(child(spine1, side + "Arm"));
 			tagged(arm, "L_" + side + "UpperArmGore");
 			GameObject foreArm = child(arm, side + "ForeArm");
 			tagged(foreArm, "L_" + side + "LowerArmGore");
@@ -109,12 +112,12 @@ public class Scene
 			{
 				child(hand, "Gunjoint");
 			}
-			GameObject upLeg = child(hips, side + "UpLeg");
+			GameObject upLeg = ragdoll(child(hips, side + "UpLeg"));
 			tagged(upLeg, "L_" + side + "UpperLegGore");
 			GameObject leg = child(upLeg, side + "Leg");
 			tagged(leg, "L_" + side + "LowerLegGore");
 		}
-		AvatarZombie01Controller controller = zombie.AddComponent<AvatarZombie01Controller>();
+		T controller = zombie.AddComponent<T>();
 		controller.SwitchModelAndView("zombie01", false, true);
 		return controller;
 	}
@@ -134,6 +137,14 @@ public class Scene
 		GameObject go = new GameObject(_name);
 		go.transform.parent = _parent.transform;
 		return go;
+	}
+
+	private static GameObject ragdoll(GameObject _bone)
+	{
+		_bone.AddComponent<CharacterJoint>();
+		_bone.AddComponent<Rigidbody>();
+		_bone.AddComponent<Collider>();
+		return _bone;
 	}
 
 	private static void tagged(GameObject _parent, string _tag)

@@ -69,18 +69,19 @@ namespace UnityEngine
 
 		private readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-		internal void Call(string _message)
+		internal void Call(string _message, params object[] _args)
 		{
+			Type[] types = _args.Select(a => a.GetType()).ToArray();
 			MethodInfo m = null;
 			for (Type t = GetType(); t != null && m == null; t = t.BaseType)
 			{
-				m = t.GetMethod(_message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+				m = t.GetMethod(_message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, types, null);
 			}
 			if (m != null)
 			{
 				try
 				{
-					m.Invoke(this, null);
+					m.Invoke(this, _args);
 				}
 				catch (TargetInvocationException e)
 				{
@@ -228,8 +229,18 @@ namespace UnityEngine
 			{
 				m.RunCoroutines();
 			}
+			// The animation update: an animator's IK pass calls OnAnimatorIK beside it.
+			foreach (MonoBehaviour m in Live().Where(m => m.GetComponent<Animator>() != null && m.GetComponent<Animator>().enabled))
+			{
+				m.Call("OnAnimatorIK", 0);
+			}
 			Each("LateUpdate");
 			Each("OnGUI");
+			foreach (Object o in Object.pendingDestroy.ToList())
+			{
+				Object.DestroyNow(o);
+			}
+			Object.pendingDestroy.Clear();
 		}
 
 		private static void Each(string _message)
@@ -248,8 +259,9 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in GameObject.all.Where(g => g.transform.parent == null).ToList())
 			{
-				Object.Destroy(go);
+				Object.DestroyNow(go);
 			}
+			Object.pendingDestroy.Clear();
 			GameObject.all.Clear();
 			Time.time = 0f;
 			Time.frameCount = 0;

@@ -39,7 +39,18 @@ namespace UnityEngine
 			return copy;
 		}
 
+		internal static readonly List<Object> pendingDestroy = new List<Object>();
+
+		/// <summary>As in Unity, the object goes at the end of the frame.</summary>
 		public static void Destroy(Object _obj)
+		{
+			if (_obj && !pendingDestroy.Contains(_obj))
+			{
+				pendingDestroy.Add(_obj);
+			}
+		}
+
+		internal static void DestroyNow(Object _obj)
 		{
 			if (!_obj)
 			{
@@ -50,11 +61,11 @@ namespace UnityEngine
 			{
 				foreach (Transform child in go.transform.children.ToList())
 				{
-					Destroy(child.gameObject);
+					DestroyNow(child.gameObject);
 				}
 				foreach (Component c in go.components.ToList())
 				{
-					Destroy(c);
+					DestroyNow(c);
 				}
 				go.transform.SetParentInternal(null);
 				GameObject.all.Remove(go);
