@@ -36,7 +36,8 @@ namespace WorldGenerationEngine
             townBounds = new Rect((_center.x - _size.x / 2) * 8, (_center.y - _size.y / 2) * 8, _size.x * 8, _size.y * 8);
         }
 
-        private int radius => Mathf.Min(size.x, size.y) / 2;
+        /// <summary>In sockets; streets reach it at most, so they stay inside the bounds.</summary>
+        private int radius => Mathf.Min(size.x, size.y) / 2 - 1;
 
         /// <summary>
         /// Grows the streets from the centre and marks the sockets within the town's radius, and
