@@ -23,10 +23,16 @@ public static class Program
 		GamePrefs.Set(EnumGamePrefs.UserDataFolder, _folder);
 		GameManager gameManager = Scene.CreateGameManager();
 		gameManager.StartCoroutine(GenerationManager.Generate(_seed, _size));
-		while (!GenerationManager.IsMapReadyToLoad)
+		// The generation clears its Instance when it ends, and sets IsMapReadyToLoad only on success.
+		while (!GenerationManager.IsMapReadyToLoad && GenerationManager.Instance != null)
 		{
 			EngineLoop.RunFrame();
 			Thread.Sleep(2);
+		}
+		if (!GenerationManager.IsMapReadyToLoad)
+		{
+			Console.Error.WriteLine("World generation failed.");
+			return 1;
 		}
 		Console.WriteLine("World: " + System.IO.Path.GetFullPath(_folder + "/GeneratedWorlds/" + GenerationRules.Instance.WorldName));
 		return 0;

@@ -638,11 +638,14 @@ namespace WorldGenerationEngine
 			lot.SpawnSocketIndex = sockPos;
 			lot.WorldSpawnCenter = lotPlaceCandidate.Area.center;
 			// The loops run to size + 1 inclusive, which marks one more row and column than the
-			// footprint checked above covers. These extra sockets are flattened and claimed too.
+			// footprint checked above covers. These extra sockets are flattened and claimed too,
+			// where they lie inside the grid.
 			for (int x = sockPos.x; x <= sockPos.x + sockSize.x + 1; x++)
 			{
 				for (int z = sockPos.y; z <= sockPos.y + sockSize.y + 1; z++)
 				{
+					if (!GenerationRules.Instance.TryGetSocketByGridPos(x, z, out curr_socket))
+						continue;
 					GenerationRules.Instance.Sockets[x, z].AddFlag(Socket.TypeFlags.Lot);
 					GenerationRules.Instance.Sockets[x, z].AddFlag(Socket.TypeFlags.UseSocketHeight);
 					GenerationRules.Instance.Sockets[x, z].Height = Mathf.CeilToInt(_desiredHeight);

@@ -6,9 +6,11 @@ using Xunit;
 /// <summary>Helpers that every scene test shares: a fresh scene, and frames run for a while of game time.</summary>
 public static class TestScene
 {
+	/// <summary>A fresh scene and freshly loaded rules, as in a new run of the program.</summary>
 	public static void Reset()
 	{
 		EngineLoop.ResetScene();
+		WorldStaticData.Cleanup();
 		GameStats.Set(EnumGameStats.ShowWindow, null);
 		GameStats.Set(EnumGameStats.EnemyCount, 0);
 	}
