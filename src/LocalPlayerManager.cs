@@ -6,10 +6,4 @@ public static class LocalPlayerManager
 	public static event Action OnLocalPlayersChanged;
 
 	public static event Action<SplitScreenMode> OnSplitScreenModeChanged;
-
-	public static void SetSplitScreenMode(SplitScreenMode _mode)
-	{
-		OnLocalPlayersChanged?.Invoke();
-		OnSplitScreenModeChanged?.Invoke(_mode);
-	}
 }

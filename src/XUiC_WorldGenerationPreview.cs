@@ -5,10 +5,8 @@ public class XUiC_WorldGenerationPreview : XUiController
 
 	public bool IsOpen;
 
-	public int PreviewsGenerated;
-
+	/// <summary>Draws the preview from the generated maps; there is no screen here to draw on.</summary>
 	public void GeneratePreview()
 	{
-		PreviewsGenerated++;
 	}
 }

@@ -35,8 +35,6 @@ namespace UnityEngine
 		internal object waitFor;
 
 		internal bool done;
-
-		internal bool started;
 	}
 
 	public class YieldInstruction
@@ -139,11 +137,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void StopAllCoroutines()
-		{
-			coroutines.Clear();
-		}
-
 		internal void RunCoroutines()
 		{
 			foreach (Coroutine c in coroutines.ToList())
@@ -218,7 +211,6 @@ namespace UnityEngine
 		public static void RunFrame()
 		{
 			Time.time += Time.deltaTime;
-			Time.frameCount++;
 			foreach (MonoBehaviour m in Live().Where(m => !m.started))
 			{
 				m.started = true;
@@ -264,7 +256,6 @@ namespace UnityEngine
 			Object.pendingDestroy.Clear();
 			GameObject.all.Clear();
 			Time.time = 0f;
-			Time.frameCount = 0;
 		}
 	}
 
@@ -276,8 +267,5 @@ namespace UnityEngine
 
 		public static float timeScale = 1f;
 
-		public static int frameCount;
-
-		public static float realtimeSinceStartup => time;
 	}
 }

@@ -97,11 +97,6 @@ namespace UnityEngine
 			return GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components).FirstOrDefault(c => _type.IsInstanceOfType(c));
 		}
 
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T));
-		}
-
 		public override string ToString()
 		{
 			return name;
@@ -176,15 +171,6 @@ namespace UnityEngine
 			return (T)AddComponent(typeof(T));
 		}
 
-		public T GetComponentInChildren<T>()
-		{
-			return transform.GetComponentInChildren<T>();
-		}
-
-		public T[] GetComponentsInChildren<T>()
-		{
-			return transform.GetComponentsInChildren<T>();
-		}
 	}
 
 	public class Component : Object

@@ -119,8 +119,6 @@ namespace UnityEngine
 			tagHash = _tagHash;
 			fullPathHash = _fullPathHash;
 		}
-
-		public bool IsTag(string _tag) => tagHash == Animator.StringToHash(_tag);
 	}
 
 	public class Animator : Behaviour
@@ -239,10 +237,6 @@ namespace UnityEngine
 		}
 
 		public void GetData(Array _data)
-		{
-		}
-
-		public void Release()
 		{
 		}
 

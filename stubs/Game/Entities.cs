@@ -74,11 +74,11 @@ public class EntityPlayerLocal : EntityPlayer
 
 	public PlayerStealth Stealth = new PlayerStealth();
 
-	public int hudCalls;
-
 	public void SwitchFirstPersonView(bool _b) => bFirstPersonView = _b;
 
-	public void OnHUD() => hudCalls++;
+	public void OnHUD()
+	{
+	}
 
 	public Vector3 GetPosition() => position;
 
