@@ -3,6 +3,7 @@
 // inventory and items. They hold the fields their callers read; no simulation runs here.
 using System.Collections.Generic;
 using DynamicMusic;
+using DynamicMusic.Factories;
 using UnityEngine;
 
 public class Entity : MonoBehaviour
@@ -70,7 +71,7 @@ public class EntityPlayerLocal : EntityPlayer
 
 	public Transform cameraTransform;
 
-	public DynamicMusicSystem DynamicMusicManager = new DynamicMusicSystem();
+	public DynamicMusicSystem DynamicMusicManager = DynamicMusicComponentFactory.CreateDynamicMusicSystem();
 
 	public PlayerStealth Stealth = new PlayerStealth();
 
