@@ -12,7 +12,8 @@ namespace WorldGenerationEngine
         public string GetName(int _seed)
         {
             RandomNumberGenerator random = new RandomNumberGenerator(_seed);
-            return first[random.NextInt(0, first.Length)] + second[random.NextInt(0, second.Length)] + " County";
+            int index = random.NextInt(0, first.Length * second.Length);
+            return first[index / second.Length] + second[index % second.Length] + " County";
         }
     }
 }

@@ -158,8 +158,6 @@ namespace UnityEngine
 
 		public int GetInteger(string _name) => Get<int>(_name);
 
-		public float GetFloat(string _name) => Get<float>(_name);
-
 		public bool GetBool(string _name) => Get<bool>(_name);
 
 		public void SetInteger(string _name, int _value) => parameters[_name] = _value;
@@ -405,12 +403,5 @@ namespace UnityEngine.Assertions
 	/// <summary>Imported by the stamp manager; a namespace from another assembly needs a type to exist.</summary>
 	public static class Assert
 	{
-		public static void IsTrue(bool _condition)
-		{
-			if (!_condition)
-			{
-				throw new System.Exception("Assertion failed");
-			}
-		}
 	}
 }

@@ -122,4 +122,11 @@ public class TownTests
 		Assert.Equal(name, GenerationRules.GetGeneratedWorldName("Pinecone", 2048));
 		Assert.Equal(name, new GenerationRules("Pinecone", 2048).WorldName);
 	}
+
+	[Fact]
+	public void DifferentSeedsOfOneSizeRarelyShareACountyName()
+	{
+		int names = Enumerable.Range(0, 50).Select(i => GenerationRules.GetGeneratedWorldName("seed" + i, 2048)).Distinct().Count();
+		Assert.True(names >= 40, names + " names for 50 seeds");
+	}
 }
