@@ -30,10 +30,10 @@ namespace LibNoise
             int blurCount = 0;
             // Capping the radius at 100 limits each call to at most 13 by 13 source evaluations.
             int blurRadius = (int)(Mathf.Min(BlurRadius, 100) * 0.5f);
-            int xMin = (int)Mathf.Max(_x - blurRadius, 1);
-            int xMax = (int)Mathf.Min(_x + blurRadius, WorldSize - 1);
-            int zMin = (int)Mathf.Max(_y - blurRadius, 1);
-            int zMax = (int)Mathf.Min(_y + blurRadius, WorldSize - 1);
+            int xMin = (int)Mathf.Clamp(_x - blurRadius, 1, WorldSize - 1);
+            int xMax = (int)Mathf.Clamp(_x + blurRadius, 1, WorldSize - 1);
+            int zMin = (int)Mathf.Clamp(_y - blurRadius, 1, WorldSize - 1);
+            int zMax = (int)Mathf.Clamp(_y + blurRadius, 1, WorldSize - 1);
             for (int xx = xMin; xx <= xMax; xx += 8)
             {
                 for (int zz = zMin; zz <= zMax; zz += 8)

@@ -34,7 +34,7 @@ namespace LibNoise
         /// </summary>
         public double GetValue(double x, double y, double z)
         {
-            if (x < Data.GetLength(0) && x > 0 && z > 0 && z < Data.GetLength(1))
+            if (x < Data.GetLength(0) && x >= 0 && z >= 0 && z < Data.GetLength(1))
                 return Data[(int)x, (int)z];
             return 0;
         }

@@ -583,6 +583,8 @@ namespace LibNoise
                         hmCache = StampManager.AllStamps[stampName.ToLower()];
                         if (hmCache != null)
                         {
+                            // A fresh copy is unblurred, so the blur below runs on it again.
+                            lastBlurRadius = 0;
                             cachedHeightMap = new float[hmCache.Data.GetLength(0), hmCache.Data.GetLength(1)];
                             for (int i = 0; i < cachedHeightMap.GetLength(0); i++)
                             {
@@ -597,7 +599,7 @@ namespace LibNoise
 
                 if (supportsComputeShaders)
                 {
-                    if (hmCache == null && StampManager.AllStamps != null && StampManager.AllStamps.ContainsKey(stampName.ToLower()))
+                    if ((hmCache == null || lastStampName != stampName) && StampManager.AllStamps != null && StampManager.AllStamps.ContainsKey(stampName.ToLower()))
                     {
                         hmCache = StampManager.AllStamps[stampName.ToLower()];
                     }
@@ -640,14 +642,16 @@ namespace LibNoise
                             return;
                         }
                     }
+                    Initializing = false;
                 }
                 else
                 {
                     // The CPU blur runs in place: each cell averages itself with up to eight
-                    // neighbours at distances BlurRadius and BlurRadius/2, with missing neighbours
-                    // at the edges left out of the count. Neighbours earlier in the scan order
+                    // neighbours at distances BlurRadius and BlurRadius/2 (from BlurRadius 2, so a
+                    // cell never adds itself), with missing neighbours at the edges left out of
+                    // the count. Neighbours earlier in the scan order
                     // have already been blurred, so results depend on the loop order.
-                    if (BlurRadius > 0 && lastBlurRadius != BlurRadius)
+                    if (BlurRadius > 0 && lastBlurRadius != BlurRadius && cachedHeightMap != null)
                     {
                         lastBlurRadius = BlurRadius;
                         for (int i = 0; i < cachedHeightMap.GetLength(0); i++)
@@ -675,22 +679,22 @@ namespace LibNoise
                                     cachedHeightMap[i, j] += cachedHeightMap[i, j - BlurRadius];
                                     num++;
                                 }
-                                if (i - BlurRadius / 2 >= 0)
+                                if (BlurRadius > 1 && i - BlurRadius / 2 >= 0)
                                 {
                                     cachedHeightMap[i, j] += cachedHeightMap[i - BlurRadius / 2, j];
                                     num++;
                                 }
-                                if (i + BlurRadius / 2 < cachedHeightMap.GetLength(0))
+                                if (BlurRadius > 1 && i + BlurRadius / 2 < cachedHeightMap.GetLength(0))
                                 {
                                     cachedHeightMap[i, j] += cachedHeightMap[i + BlurRadius / 2, j];
                                     num++;
                                 }
-                                if (j - BlurRadius / 2 >= 0)
+                                if (BlurRadius > 1 && j - BlurRadius / 2 >= 0)
                                 {
                                     cachedHeightMap[i, j] += cachedHeightMap[i, j - BlurRadius / 2];
                                     num++;
                                 }
-                                if (j + BlurRadius / 2 < cachedHeightMap.GetLength(1))
+                                if (BlurRadius > 1 && j + BlurRadius / 2 < cachedHeightMap.GetLength(1))
                                 {
                                     cachedHeightMap[i, j] += cachedHeightMap[i, j + BlurRadius / 2];
                                     num++;
@@ -761,9 +765,9 @@ namespace LibNoise
         {
             if(supportsComputeShaders)
             {
-                // The cast truncates toward zero, so values from -1 to 0 pass the check and map to
-                // index 0. More negative inputs produce a negative index into cachedHeightOutput.
-                if(cachedHeightOutput != null && (int)_y < WorldSize && (int)_x < WorldSize)
+                // The cast truncates toward zero, so values from -1 to 0 map to index 0. More
+                // negative inputs fall through to the per-point path.
+                if(cachedHeightOutput != null && (int)_y >= 0 && (int)_x >= 0 && (int)_y < WorldSize && (int)_x < WorldSize)
                 {
                     return GetValue((int)_x, (int)_y);
                 }

@@ -42,10 +42,12 @@ namespace LibNoise
                     stampName = "";
                 }
 
-                // The cached stamp is replaced only on a successful lookup. A failed lookup keeps
-                // the previous one in hmCache.
+                // A new stamp drops the cached one and its blurred copy. A failed lookup leaves
+                // hmCache null, so the output is 0.
                 if (hmCache == null || stampName != lastStampName)
                 {
+                    hmCache = null;
+                    blurredHeightMap = null;
                     if (StampManager.AllStamps != null && StampManager.AllStamps.ContainsKey(stampName.ToLower()))
                     {
                         hmCache = StampManager.AllStamps[stampName.ToLower()];
@@ -60,14 +62,14 @@ namespace LibNoise
 
                 if (BlurRadius > 0)
                 {
-                    if (stampName != lastStampName || BlurRadius != lastBlurRadius)
+                    if (blurredHeightMap == null || BlurRadius != lastBlurRadius)
                     {
                         // The blur works on a copy because hmCache.Data is the array shared
                         // through StampManager.AllStamps with every other reader.
                         blurredHeightMap = new float[hmCache.Data.GetLength(0), hmCache.Data.GetLength(1)];
                         for (int x = 0; x < hmCache.Data.GetLength(0); x++)
                         {
-                            for (int z = 0; z < hmCache.Data.GetLength(0); z++)
+                            for (int z = 0; z < hmCache.Data.GetLength(1); z++)
                             {
                                 blurredHeightMap[x, z] = hmCache.Data[x, z];
                             }
@@ -76,7 +78,7 @@ namespace LibNoise
                         // Main blur radius pass
                         for (int x = 0; x < blurredHeightMap.GetLength(0); x++)
                         {
-                            for (int z = 0; z < blurredHeightMap.GetLength(0); z++)
+                            for (int z = 0; z < blurredHeightMap.GetLength(1); z++)
                             {
                                 // Averages each cell with up to eight neighbours at distance
                                 // BlurRadius, and edge cells use fewer. Updates happen in place,
@@ -192,7 +194,7 @@ namespace LibNoise
         }
 
         /// <summary>
-        /// Only SetSeed sets these, and it only ever sets them to true.
+        /// Only SetSeed sets these, anew on each call.
         /// </summary>
         bool flipX = false;
         bool flipZ = false;
@@ -217,6 +219,8 @@ namespace LibNoise
 
             // The flip draws use Seed+5 and Seed+6 so the X and Z flips come from different states
             // than the stamp pick.
+            flipX = false;
+            flipZ = false;
             if (XFlip == NoiseFromStamp.FlipOption.Yes || (XFlip == NoiseFromStamp.FlipOption.Random && random.SetState(Seed + 5).Range(0f, 1f) > 0.5f))
             {
                 flipX = true;

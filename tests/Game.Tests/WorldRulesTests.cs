@@ -126,6 +126,7 @@ public class WorldRulesTests
 		Blur blur = new Blur { SourceModule = new Field((x, z) => x), BlurRadius = 16, WorldSize = 100 };
 		Assert.Equal(50, blur.GetValue(50, 0, 50), 3);
 		Assert.Equal(5, blur.GetValue(2, 0, 50), 3);
+		Assert.Equal(1, new Blur { SourceModule = new Field((x, z) => x), WorldSize = 100 }.GetValue(0, 0, 0), 3);
 	}
 
 	[Fact]
@@ -134,7 +135,7 @@ public class WorldRulesTests
 		NoiseCache cache = new NoiseCache { Input = new Field((x, z) => x * 10 + z), WorldSize = 4 };
 		cache.CacheData();
 		Assert.Equal(32, cache.GetValue(3, 0, 2));
-		Assert.Equal(0, cache.GetValue(0, 0, 2));
+		Assert.Equal(2, cache.GetValue(0, 0, 2));
 		Assert.Equal(0, cache.GetValue(4, 0, 2));
 	}
 
@@ -150,6 +151,28 @@ public class WorldRulesTests
 		StampHeightInput flipped = new StampHeightInput { StampNames = new[] { "t" }, XFlip = NoiseFromStamp.FlipOption.Yes };
 		flipped.SetSeed(1);
 		Assert.Equal(8, flipped.GetValue(0, 0, 1));
+		flipped.XFlip = NoiseFromStamp.FlipOption.No;
+		flipped.SetSeed(1);
+		Assert.Equal(2, flipped.GetValue(0, 0, 1));
+	}
+
+	[Fact]
+	public void BlurredStampInputFollowsTheStampPickedAndCoversNonSquareStamps()
+	{
+		StampManager.AllStamps = new Dictionary<string, StampManager.StampData>
+		{
+			{ "a", new StampManager.StampData(new float[,] { { 1, 1, 1 }, { 1, 1, 1 }, { 1, 1, 1 } }) },
+			{ "b", new StampManager.StampData(new float[,] { { 5, 5, 5 }, { 5, 5, 5 }, { 5, 5, 5 } }) },
+			{ "wide", new StampManager.StampData(new float[,] { { 2, 2 }, { 2, 2 }, { 2, 2 }, { 2, 2 } }) }
+		};
+		StampHeightInput input = new StampHeightInput { StampNames = new[] { "a" }, BlurRadius = 1 };
+		Assert.Equal(1, input.GetValue(1, 0, 1), 3);
+		input.StampNames = new[] { "b" };
+		Assert.Equal(5, input.GetValue(1, 0, 1), 3);
+		input.StampNames = new[] { "missing" };
+		Assert.Equal(0, input.GetValue(1, 0, 1));
+		input.StampNames = new[] { "wide" };
+		Assert.Equal(2, input.GetValue(3, 0, 1), 3);
 	}
 
 	[Fact]
@@ -190,5 +213,29 @@ public class WorldRulesTests
 		NoiseFromStamp stamp = new NoiseFromStamp { StampNames = new[] { "flat" }, Frequency = 2, MinScale = 2, MaxScale = 2, Upscale = NoiseFromStamp.UpscaleStyle.None, BlendMode = _mode };
 		stamp.SetSeed(0);
 		Assert.Equal(_expected, stamp.GetValue(1000, 0, 1000), 3);
+	}
+
+	[Fact]
+	public void StampBlurKeepsAFlatStampFlatRunsAgainOnAFreshCopyAndNeedsAStamp()
+	{
+		StampManager.AllStamps = new Dictionary<string, StampManager.StampData>
+		{
+			{ "peak", new StampManager.StampData(new float[,] { { 0, 0, 0 }, { 0, 0.9f, 0 }, { 0, 0, 0 } }) },
+			{ "flat", new StampManager.StampData(new float[,] { { 0.4f, 0.4f, 0.4f }, { 0.4f, 0.4f, 0.4f }, { 0.4f, 0.4f, 0.4f } }) }
+		};
+		NoiseFromStamp flat = new NoiseFromStamp { StampNames = new[] { "flat" }, MinScale = 1, MaxScale = 1, Upscale = NoiseFromStamp.UpscaleStyle.None, BlurRadius = 1 };
+		flat.SetSeed(0);
+		Assert.Equal(0.4, flat.GetValue(4096, 0, 4096), 3);
+
+		NoiseFromStamp stamp = new NoiseFromStamp { StampNames = new[] { "peak" }, MinScale = 1, MaxScale = 1, Upscale = NoiseFromStamp.UpscaleStyle.None, BlurRadius = 2 };
+		stamp.SetSeed(0);
+		double blurred = stamp.GetValue(4096, 0, 4096);
+		Assert.True(blurred < 0.5);
+		stamp.SetSeed(1);
+		Assert.Equal(blurred, stamp.GetValue(4096, 0, 4096), 5);
+
+		NoiseFromStamp missing = new NoiseFromStamp { StampNames = new[] { "missing" }, BlurRadius = 2 };
+		missing.SetSeed(0);
+		Assert.Equal(0, missing.GetValue(4096, 0, 4096));
 	}
 }
