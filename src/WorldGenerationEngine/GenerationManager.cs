@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using WorldGenerationEngine.Input;
 using WorldGenerationEngine.Prefabs;
 using WorldGenerationEngine.Terrain;
@@ -156,8 +157,8 @@ namespace WorldGenerationEngine
                 Log.Error("Error occurred, aborting generation!");
                 Log.Error(ex.Message);
                 Log.Error(ex.StackTrace);
-                // Abort waits for the generation thread and clears state. The rethrow then passes
-                // the error to the thread's exit callback.
+                // Abort clears state; on the generation thread itself WaitForEnd returns at once.
+                // The rethrow then passes the error to the thread's exit callback.
                 Abort();
                 throw;
             }
@@ -206,7 +207,7 @@ namespace WorldGenerationEngine
                             int m = ((Vector2i)_taskInfo.parameter).x;
                             int n = ((Vector2i)_taskInfo.parameter).y;
 
-                            runningDetailThreads++;
+                            Interlocked.Increment(ref runningDetailThreads);
                             // Each socket covers an 8 x 8 block of world cells. For example,
                             // socket (3,5) fills x 24..31 and y 40..47.
                             for (int x = 0; x < 8; x++)
@@ -226,8 +227,8 @@ namespace WorldGenerationEngine
                             }
                         }, new Vector2i(i, j), new ThreadManager.ExitCallbackTask(delegate (ThreadManager.TaskInfo _taskInfo, Exception _exception)
                         {
-                            detailCount++;
-                            runningDetailThreads--;
+                            Interlocked.Increment(ref detailCount);
+                            Interlocked.Decrement(ref runningDetailThreads);
                             int perc = Mathf.FloorToInt((detailCount / (float)maxDetailCount) * 100);
                             Instance.SetMessage(string.Format("Generating Detail Height Data\n{0}%", perc.ToString()), GenerationRules.Instance.DediVerbose && GameManager.IsDedicatedServer && lastFullPerc != perc);
                             lastFullPerc = perc;
@@ -272,7 +273,7 @@ namespace WorldGenerationEngine
                             int m = ((Vector2i)_taskInfo.parameter).x;
                             int n = ((Vector2i)_taskInfo.parameter).y;
 
-                            runningDetailThreads2++;
+                            Interlocked.Increment(ref runningDetailThreads2);
                             for (int x = 0; x < 8; x++)
                             {
                                 for (int z = 0; z < 8; z++)
@@ -288,8 +289,8 @@ namespace WorldGenerationEngine
                             }
                         }, new Vector2i(i, j), new ThreadManager.ExitCallbackTask(delegate (ThreadManager.TaskInfo _taskInfo, Exception _exception)
                         {
-                            detailCount2++;
-                            runningDetailThreads2--;
+                            Interlocked.Increment(ref detailCount2);
+                            Interlocked.Decrement(ref runningDetailThreads2);
                             int perc = Mathf.FloorToInt((detailCount2 / (float)maxDetailCount) * 100);
                             Instance.SetMessage(string.Format("Generating Detail Biome Data\n{0}%", perc.ToString()), GenerationRules.Instance.DediVerbose && GameManager.IsDedicatedServer && lastFullPerc2 != perc);
                             lastFullPerc2 = perc;
@@ -662,10 +663,10 @@ namespace WorldGenerationEngine
 
 
                         // A spawn is added with about a 50% chance. It needs spawns left and a
-                        // socket that is not in the WASTELAND biome. The socket index is compared
-                        // against WorldSize - 100.
-                        if (highways[i].SocketPath[j].IndexX > 100 && highways[i].SocketPath[j].IndexX < GenerationRules.Instance.WorldSize - 100 &&
-                            highways[i].SocketPath[j].IndexY > 100 && highways[i].SocketPath[j].IndexY < GenerationRules.Instance.WorldSize - 100 &&
+                        // socket that is not in the WASTELAND biome, more than 100 sockets from
+                        // every grid edge.
+                        if (highways[i].SocketPath[j].IndexX > 100 && highways[i].SocketPath[j].IndexX < GenerationRules.Instance.Sockets.GetLength(0) - 100 &&
+                            highways[i].SocketPath[j].IndexY > 100 && highways[i].SocketPath[j].IndexY < GenerationRules.Instance.Sockets.GetLength(1) - 100 &&
                             counts > 0 && GenerationRules.Instance.Random.Range(0.0f, 1.0f) > 0.5f && highways[i].SocketPath[j].Biome != WASTELAND)
                         {
                             counts--;
@@ -930,10 +931,11 @@ namespace WorldGenerationEngine
                 bool isTown = false;
                 bool isHub = false;
 
-                // The thresholds are (1024 - 512) × 0.6667 ≈ 341 for a city and ≈ 170 for a town.
-                if (testHubSize >= (maxHubDist - minHubDist) * 0.66666f)
+                // The thresholds are 512 + (1024 - 512) × 0.6667 ≈ 853 for a city and ≈ 683 for a
+                // town.
+                if (testHubSize >= minHubDist + (maxHubDist - minHubDist) * 0.66666f)
                     isCity = true;
-                else if (testHubSize >= ((maxHubDist - minHubDist) * 0.3333f))
+                else if (testHubSize >= minHubDist + ((maxHubDist - minHubDist) * 0.3333f))
                     isTown = true;
 
                 // Once a category is full, the settlement drops a step: city to town, then town to
@@ -1705,7 +1707,7 @@ namespace WorldGenerationEngine
                     && File.Exists(findWorldLocation.Path + "/main.ttw"))
                 {
                     Instance.SetMessage(string.Format("{0} already exists, loading world data.", GenerationRules.Instance.WorldName));
-                    isFinished = true;
+                    isFinished = false;
                     IsMapReadyToLoad = true;
                     GenerationRules.Instance.ExportDataAutomatically = false;
                     yield break;

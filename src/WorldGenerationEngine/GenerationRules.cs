@@ -196,6 +196,12 @@ namespace WorldGenerationEngine
 
             WaterSources = new List<WaterInfo>();
 
+            // The old maps' native memory is freed before the new ones are made.
+            Object.Destroy(TerrainMap);
+            Object.Destroy(BiomeMap);
+            Object.Destroy(SplatMap3);
+            Object.Destroy(SplatMap3DisplayTex);
+            Object.Destroy(RadiationMap);
             TerrainMap = new Texture2D(WorldSize, WorldSize, TextureFormat.RGBA32, false);
             BiomeMap = new Texture2D(WorldSize, WorldSize);
             SplatMap3 = new Texture2D(WorldSize, WorldSize, TextureFormat.RGBA32, false);

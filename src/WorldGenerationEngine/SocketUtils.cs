@@ -230,8 +230,8 @@ namespace WorldGenerationEngine
 					return;
 				}
 
-				// Base case with one element in which we need to compare
-				if (listHead.next == null && item.pathCost <= listHead.pathCost)
+				// A node no costlier than the head becomes the new head
+				if (item.pathCost <= listHead.pathCost)
 				{
 					item.nextListElem = listHead;
 					listHead = item;
@@ -453,13 +453,11 @@ namespace WorldGenerationEngine
 					{
 						int weights = 0;
 						float val = 0f;
-						// The check is x - 1 > 0, not >= 0, so neighbors in row or column 0 are
-						// never sampled, although cells there are still smoothed.
-						if (x - 1 > 0)
+						if (x - 1 >= 0)
 						{
 							val += Sockets[x - 1, y].Height;
 							weights++;
-							if (y - 1 > 0)
+							if (y - 1 >= 0)
 							{
 								val += Sockets[x - 1, y - 1].Height;
 								weights++;
@@ -474,7 +472,7 @@ namespace WorldGenerationEngine
 						{
 							val += Sockets[x + 1, y].Height;
 							weights++;
-							if (y - 1 > 0)
+							if (y - 1 >= 0)
 							{
 								val += Sockets[x + 1, y - 1].Height;
 								weights++;
@@ -485,7 +483,7 @@ namespace WorldGenerationEngine
 								weights++;
 							}
 						}
-						if (y - 1 > 0)
+						if (y - 1 >= 0)
 						{
 							val += Sockets[x, y - 1].Height;
 							weights++;
@@ -545,7 +543,7 @@ namespace WorldGenerationEngine
 			if (_desiredHeight == float.MinValue)
 				_desiredHeight = lotPlaceCandidate.Height;
 			// The height value passed on is 255 - (Height + 1). For example, Height 40 gives 214.
-			var prefabInfo = prefabSpawnRule.GetRandomPrefab(lotPlaceCandidate.Area.center, _seed, _townshipType, _zoningType, lotPlaceCandidate.Biome == 255 ? "" :BiomeDefinition.BiomeNames[lotPlaceCandidate.Biome], Vector2.zero, 255 - (int)(lotPlaceCandidate.Height + 1), GenerationManager.Instance.wildernessPOIs);
+			var prefabInfo = prefabSpawnRule?.GetRandomPrefab(lotPlaceCandidate.Area.center, _seed, _townshipType, _zoningType, lotPlaceCandidate.Biome == 255 ? "" :BiomeDefinition.BiomeNames[lotPlaceCandidate.Biome], Vector2.zero, 255 - (int)(lotPlaceCandidate.Height + 1), GenerationManager.Instance.wildernessPOIs);
 			if (prefabInfo == null || prefabInfo.Name == "" || prefabInfo.Name == null)
 			{
 				return null;
@@ -637,15 +635,11 @@ namespace WorldGenerationEngine
 			lot.SizeInSockets = sockSize;
 			lot.SpawnSocketIndex = sockPos;
 			lot.WorldSpawnCenter = lotPlaceCandidate.Area.center;
-			// The loops run to size + 1 inclusive, which marks one more row and column than the
-			// footprint checked above covers. These extra sockets are flattened and claimed too,
-			// where they lie inside the grid.
-			for (int x = sockPos.x; x <= sockPos.x + sockSize.x + 1; x++)
+			// Marks the footprint checked above.
+			for (int x = sockPos.x; x < sockPos.x + sockSize.x; x++)
 			{
-				for (int z = sockPos.y; z <= sockPos.y + sockSize.y + 1; z++)
+				for (int z = sockPos.y; z < sockPos.y + sockSize.y; z++)
 				{
-					if (!GenerationRules.Instance.TryGetSocketByGridPos(x, z, out curr_socket))
-						continue;
 					GenerationRules.Instance.Sockets[x, z].AddFlag(Socket.TypeFlags.Lot);
 					GenerationRules.Instance.Sockets[x, z].AddFlag(Socket.TypeFlags.UseSocketHeight);
 					GenerationRules.Instance.Sockets[x, z].Height = Mathf.CeilToInt(_desiredHeight);

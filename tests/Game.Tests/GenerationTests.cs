@@ -80,6 +80,11 @@ public class GenerationTests
 		Assert.False(XUiC_ProgressWindow.IsWindowOpen());
 		Assert.False(scene.PlayerUI.windowManager.IsWindowOpen(XUiC_ProgressWindow.ID));
 		Assert.Equal("Generation Finished", XUiC_ProgressWindow.Text);
+
+		scene.GameManager.StartCoroutine(GenerationManager.Generate("Client", 1024));
+		TestScene.RunFor(10);
+		Assert.True(GenerationManager.IsMapReadyToLoad);
+		Assert.EndsWith("already exists, loading world data.", XUiC_ProgressWindow.Text);
 		Directory.Delete(folder, true);
 	}
 }

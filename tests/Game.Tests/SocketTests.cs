@@ -35,6 +35,17 @@ public class SocketTests
 	}
 
 	[Fact]
+	public void RoadSearchQueueHandsOutTheCheapestNodeFirst()
+	{
+		SocketUtils.MinHeap queue = new SocketUtils.MinHeap();
+		SocketUtils.PathNode start = new SocketUtils.PathNode(Vector2.zero, 0, 0, null);
+		queue.Add(new SocketUtils.PathNode(new Vector2(1, 1), 1, 5, start));
+		queue.Add(new SocketUtils.PathNode(new Vector2(1, 0), 1, 3, start));
+		queue.Add(new SocketUtils.PathNode(new Vector2(0, 1), 1, 4, start));
+		Assert.Equal(new[] { 3, 4, 5 }, new[] { queue.ExtractFirst().pathCost, queue.ExtractFirst().pathCost, queue.ExtractFirst().pathCost });
+	}
+
+	[Fact]
 	public void SocketsAreFoundByGridAndWorldPositionInsideTheGridOnly()
 	{
 		TestWorld.Grid(512, (x, y) => 20f, (x, y) => 3);

@@ -68,11 +68,16 @@ public class TownTests
 		{
 			Assert.Null(SocketUtils.PlaceRandomPOI(socket(x, 40), seed, null, 0, "wilderness", "", true, 40f));
 		}
+		socket(20, 81).AddFlag(Socket.TypeFlags.Road);
 		Lot lot = SocketUtils.PlaceRandomPOI(socket(20, 80), seed, null, 0, "wilderness", "", true, 40.5f);
 		Assert.NotNull(lot);
 		Assert.Contains(lot.PrefabInstance.name, new[] { "cabin_01", "farm_01" });
-		Assert.Equal((lot.SizeInSockets.x + 2) * (lot.SizeInSockets.y + 2), lot.UsedSockets.Count);
+		Assert.Equal(lot.SizeInSockets.x * lot.SizeInSockets.y, lot.UsedSockets.Count);
 		Assert.All(lot.UsedSockets, s => Assert.True(s.HasFlag(Socket.TypeFlags.Lot | Socket.TypeFlags.UseSocketHeight) && s.Height == 41f));
+		Assert.False(socket(20, 81).HasFlag(Socket.TypeFlags.Lot));
+
+		WorldGenerationRules.Instance.CurrentRuleset.CellRules.Clear();
+		Assert.Null(SocketUtils.PlaceRandomPOI(socket(60, 80), seed, null, 0, "wilderness", "", true, 40f));
 	}
 
 	private static PrefabSpawnRule rule(params string[] _names)
@@ -101,6 +106,8 @@ public class TownTests
 		Assert.Single(rule("cabin_01").GetPrefabs("wilderness", "", "", Vector2.zero, 255, lots, new Vector2(250, 100)));
 
 		Assert.Equal("trader_01", rule("house_01", "store_01", "trader_01").GetRandomPrefab(new Vector2(3, 3), 1, "town", "commercial").Name);
+		PrefabSpawnRule four = rule("house_01", "store_01", "factory_01", "office_01");
+		Assert.All(Enumerable.Range(0, 20), i => Assert.NotNull(four.GetRandomPrefab(new Vector2(i, 3), 1)));
 	}
 
 	[Fact]
@@ -120,7 +127,13 @@ public class TownTests
 		string name = GenerationRules.GetGeneratedWorldName("Pinecone", 2048);
 		Assert.EndsWith(" County", name);
 		Assert.Equal(name, GenerationRules.GetGeneratedWorldName("Pinecone", 2048));
-		Assert.Equal(name, new GenerationRules("Pinecone", 2048).WorldName);
+		GenerationRules rules = new GenerationRules("Pinecone", 2048);
+		Assert.Equal(name, rules.WorldName);
+
+		Texture2D terrain = rules.TerrainMap;
+		rules.ResetRules("Pinecone", 1024);
+		EngineLoop.RunFrame();
+		Assert.False(terrain);
 	}
 
 	[Fact]

@@ -48,7 +48,7 @@ public class WorldRulesTests
 	}
 
 	[Fact]
-	public void SeededPicksRepeatAndAreNullWhereTheWeightsGiveNothing()
+	public void SeededPicksRepeatFollowTheWeightsAndAreNullWhereTheyGiveNothing()
 	{
 		WorldStaticData.Reset("rwgmixer");
 		WorldGenerationRules rules = WorldGenerationRules.Instance;
@@ -59,6 +59,10 @@ public class WorldRulesTests
 		List<string> picks = Enumerable.Range(0, 20).Select(i => small.GetRandomCellRule(new Vector2i(i, 2), 7).Name).ToList();
 		Assert.Equal(picks, Enumerable.Range(0, 20).Select(i => small.GetRandomCellRule(new Vector2i(i, 2), 7).Name));
 		Assert.Equal(new[] { "plains", "rural" }, picks.Distinct().OrderBy(n => n));
+		rules.CellRules["third"] = new CellRule { Name = "third" };
+		Ruleset even = new Ruleset { CellRules = new[] { "plains", "rural", "third" }.ToDictionary(n => n, n => new FilterData()) };
+		Dictionary<string, int> counts = Enumerable.Range(0, 300).GroupBy(i => even.GetRandomCellRule(new Vector2i(i, 0), 7).Name).ToDictionary(g => g.Key, g => g.Count());
+		Assert.All(counts.Values, c => Assert.InRange(c, 80, 120));
 
 		CellRule plains = rules.CellRules["plains"];
 		Assert.Equal(plains.GetRandomHubRule(new Vector2(10, 20), 5).Name, plains.GetRandomHubRule(new Vector2(10, 20), 5).Name);

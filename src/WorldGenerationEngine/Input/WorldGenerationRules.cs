@@ -148,18 +148,17 @@ namespace WorldGenerationEngine.Input
             if (num1 == 0.0)
                 return (CellRule)null;
             double num2 = 0.0;
+            double draw = this.random.NextDouble();
             foreach (KeyValuePair<string, FilterData> cellRule in this.CellRules)
             {
                 FilterData data = cellRule.Value;
-                // This is a cumulative weighted pick, but it takes a fresh random number for each
-                // entry instead of one number for the whole walk. So the real odds favour entries
-                // that come earlier in dictionary order. For example, weights 1 and 1 give
-                // cumulative bounds 0.5 and 1.0, and the first entry wins about half the time.
+                // A cumulative weighted pick with one random number for the whole walk. For
+                // example, weights 1 and 1 give cumulative bounds 0.5 and 1.0.
                 num2 += data.Probability / num1;
                 // A key that is missing from the global CellRules is skipped, and its share goes
                 // to later entries. If the last entry is missing, the pick can fall through and
                 // return null.
-                if (this.random.NextDouble() < num2 && WorldGenerationRules.Instance.CellRules.ContainsKey(cellRule.Key))
+                if (draw < num2 && WorldGenerationRules.Instance.CellRules.ContainsKey(cellRule.Key))
                     return WorldGenerationRules.Instance.CellRules[(string)cellRule.Key];
             }
             return (CellRule)null;
@@ -189,11 +188,12 @@ namespace WorldGenerationEngine.Input
             if (num1 == 0.0)
                 return (HubRule)null;
             double num2 = 0.0;
+            double draw = this.random.NextDouble();
             foreach (KeyValuePair<string, float> hubRule in this.HubRules)
             {
                 double num3 = (double)hubRule.Value;
                 num2 += num3 / num1;
-                if (this.random.NextDouble() < num2 && WorldGenerationRules.Instance.HubRules.ContainsKey(hubRule.Key))
+                if (draw < num2 && WorldGenerationRules.Instance.HubRules.ContainsKey(hubRule.Key))
                     return WorldGenerationRules.Instance.HubRules[hubRule.Key];
             }
             return (HubRule)null;
@@ -222,11 +222,12 @@ namespace WorldGenerationEngine.Input
             if (num1 == 0.0)
                 return (WildernessRule)null;
             double num2 = 0.0;
+            double draw = this.random.NextDouble();
             foreach (KeyValuePair<string, float> wildernessRule in this.WildernessRules)
             {
                 double num3 = (double)wildernessRule.Value;
                 num2 += num3 / num1;
-                if (this.random.NextDouble() < num2 && WorldGenerationRules.Instance.WildernessRules.ContainsKey(wildernessRule.Key))
+                if (draw < num2 && WorldGenerationRules.Instance.WildernessRules.ContainsKey(wildernessRule.Key))
                     return WorldGenerationRules.Instance.WildernessRules[wildernessRule.Key];
             }
             return (WildernessRule)null;
@@ -279,11 +280,12 @@ namespace WorldGenerationEngine.Input
             if (num1 == 0.0)
                 return (PrefabSpawnRule)null;
             double num2 = 0.0;
+            double draw = this.random.NextDouble();
             foreach (KeyValuePair<string, FilterData> prefabSpawnRule in this.PrefabSpawnRules)
             {
                 double num3 = (double)prefabSpawnRule.Value.Probability;
                 num2 += num3 / num1;
-                if (this.random.NextDouble() < num2 && WorldGenerationRules.Instance.PrefabSpawnRules.ContainsKey(prefabSpawnRule.Key))
+                if (draw < num2 && WorldGenerationRules.Instance.PrefabSpawnRules.ContainsKey(prefabSpawnRule.Key))
                     return WorldGenerationRules.Instance.PrefabSpawnRules[prefabSpawnRule.Key];
             }
             return (PrefabSpawnRule)null;
@@ -311,11 +313,12 @@ namespace WorldGenerationEngine.Input
             if (num1 == 0.0)
                 return (PrefabSpawnRule)null;
             double num2 = 0.0;
+            double draw = this.random.NextDouble();
             foreach (KeyValuePair<string, FilterData> prefabSpawnRule in this.PrefabSpawnRules)
             {
                 double num3 = (double)prefabSpawnRule.Value.Probability;
                 num2 += num3 / num1;
-                if(this.random.NextDouble() < num2 && WorldGenerationRules.Instance.PrefabSpawnRules.ContainsKey(prefabSpawnRule.Key))
+                if(draw < num2 && WorldGenerationRules.Instance.PrefabSpawnRules.ContainsKey(prefabSpawnRule.Key))
                     return WorldGenerationRules.Instance.PrefabSpawnRules[(string)prefabSpawnRule.Key];
             }
             return (PrefabSpawnRule)null;
@@ -358,14 +361,14 @@ namespace WorldGenerationEngine.Input
             // valid trader wins over every weighted pick. The other entries only get a weighted
             // draw if no trader is in the list.
             validPrefabs = validPrefabs.OrderBy(x => x.Name.Contains("trader") ? 0 : 1).ToList();
+            int draw = this.random.NextInt(0, totalProb);
+            int cumulativeProb = 0;
             foreach (PrefabInfo prefab in validPrefabs)
             {
-                int prob = (int)(prefab.Prob * 100);
-                // NextInt(prob, totalProb + prob) is at least totalProb with a chance of about
-                // prob/totalProb, tried on each entry in turn. With weights 0.5 and 0.3, totalProb
-                // is 80, and the first entry passes on draws 80 to 129 out of 50 to 129. If every
-                // draw fails, the result is null.
-                if (this.random.NextInt(prob, totalProb + prob) >= totalProb || prefab.Name.Contains("trader"))
+                cumulativeProb += (int)(prefab.Prob * 100);
+                // One draw from 0 to totalProb walks the cumulative weights. With weights 0.5 and
+                // 0.3, totalProb is 80, and the first entry takes draws 0 to 49.
+                if (draw < cumulativeProb || prefab.Name.Contains("trader"))
                 {
                     pi = prefab.GetRandomPrefab(pos, seed, township, lotType, biomeName, lotSize, maxHeight, lots);
                     break;
@@ -474,9 +477,8 @@ namespace WorldGenerationEngine.Input
                     if(prefab.SpawnedCount<prefab.MaxCount)
                         validPrefabs.AddRange(prefab.GetPrefabs(_township, _lotType, _biomeName, _lotSize, _maxHeight, _lots, _pos));
                 }
-                // OrderBy returns a new sequence and the result is not used here, so the list
-                // keeps its original order.
-                validPrefabs.OrderBy(x => x.SpawnedCount);
+                // The least spawned prefabs come first.
+                validPrefabs = validPrefabs.OrderBy(x => x.SpawnedCount).ToList();
                 return validPrefabs;
             }
             else
@@ -557,12 +559,12 @@ namespace WorldGenerationEngine.Input
 
         PrefabInfo getRandomPrefabFromList(List<PrefabInfo> validPrefabs, Vector2 pos, int seed, string township, string lotType, string biomeName, Vector2 lotSize, int maxHeight, List<Lot> lots = null)
         {
-            // This generator is reseeded with the same seed and position as the caller's. So a
-            // nested draw repeats the same sequence of random numbers.
+            // The entry's name joins the seed and position, so this nested draw does not repeat the
+            // caller's sequence of random numbers.
             if (this.random == null)
-                this.random = new WorldGenerationEngine.Utils.RandomNumberGenerator(seed + pos.ToCultureInvariantString().GetHashCode());
+                this.random = new WorldGenerationEngine.Utils.RandomNumberGenerator(seed + (this.Name + pos.ToCultureInvariantString()).GetHashCode());
             else
-                this.random.SetSeed(seed + pos.ToCultureInvariantString().GetHashCode());
+                this.random.SetSeed(seed + (this.Name + pos.ToCultureInvariantString()).GetHashCode());
 
             int totalProb = 0;
             PrefabInfo pi = null;
@@ -571,10 +573,12 @@ namespace WorldGenerationEngine.Input
                 totalProb += (int)(prefab.Prob * 100);
             }
             validPrefabs = validPrefabs.OrderBy(x => x.Name.Contains("trader") ? 0 : 1).ToList();
+            int draw = this.random.NextInt(0, totalProb);
+            int cumulativeProb = 0;
             foreach (PrefabInfo prefab in validPrefabs)
             {
-                int prob = (int)(prefab.Prob * 100);
-                if (this.random.NextInt(prob, totalProb + prob) >= totalProb || prefab.Name.Contains("trader"))
+                cumulativeProb += (int)(prefab.Prob * 100);
+                if (draw < cumulativeProb || prefab.Name.Contains("trader"))
                 {
                     pi = prefab.GetRandomPrefab(pos, seed, township, lotType, biomeName, lotSize, maxHeight, lots);
                     break;
