@@ -741,9 +741,9 @@ namespace LibNoise
             }
             else
             {
-                // The upper bound is StampNames.Length - 1. If Range excludes its maximum, as
-                // integer ranges commonly do, the last name is never picked.
-                stampName = StampNames[rngTemp.SetState(seed).Range(0, StampNames.Length - 1)];
+                // Range excludes its maximum, so the bound StampNames.Length lets every name be
+                // picked.
+                stampName = StampNames[rngTemp.SetState(seed).Range(0, StampNames.Length)];
             }
             if (stampName != lastStampName)
             {

@@ -35,7 +35,7 @@ namespace LibNoise
                 if (StampNames.Length > 0)
                 {
                     // The same Seed and list give the same name that SetSeed picks.
-                    stampName = StampNames[random.SetState(Seed).Range(0, StampNames.Length - 1)];
+                    stampName = StampNames[random.SetState(Seed).Range(0, StampNames.Length)];
                 }
                 else
                 {
@@ -210,7 +210,7 @@ namespace LibNoise
             RandomNumberGenerator random = new RandomNumberGenerator();
             if (StampNames.Length > 0)
             {
-                stampName = StampNames[random.SetState(Seed).Range(0, StampNames.Length - 1)];
+                stampName = StampNames[random.SetState(Seed).Range(0, StampNames.Length)];
             }
             else
             {

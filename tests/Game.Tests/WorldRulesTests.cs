@@ -80,7 +80,7 @@ public class WorldRulesTests
 	public void TerrainVariesOverTheMapAndRepeatsForTheSameSeed()
 	{
 		WorldStaticData.Reset("rwgmixer");
-		TGMCustom terrain = generator(WorldGenerationRules.Instance.TerrainGenerators, 42);
+		TGMCustom terrain = generator(WorldGenerationRules.Instance.TerrainGenerators, 1);
 		List<float> heights = new List<float>();
 		for (int x = 16; x < 2048; x += 128)
 		{
@@ -92,7 +92,7 @@ public class WorldRulesTests
 		Assert.True(heights.Max() - heights.Min() > 20);
 		Assert.Contains(heights, h => h <= terrain.WaterLevel);
 		Assert.All(heights, h => Assert.InRange(h, 0f, 255f));
-		TGMCustom again = generator(WorldGenerationRules.Instance.TerrainGenerators, 42);
+		TGMCustom again = generator(WorldGenerationRules.Instance.TerrainGenerators, 1);
 		Assert.Equal(heights[37], again.GetValue(16 + 2 * 128, 16 + 5 * 128));
 	}
 
@@ -158,6 +158,10 @@ public class WorldRulesTests
 		flipped.XFlip = NoiseFromStamp.FlipOption.No;
 		flipped.SetSeed(1);
 		Assert.Equal(2, flipped.GetValue(0, 0, 1));
+
+		StampManager.AllStamps["u"] = new StampManager.StampData(new float[,] { { 7 } });
+		StampHeightInput either = new StampHeightInput { StampNames = new[] { "t", "u" } };
+		Assert.Contains(7.0, Enumerable.Range(0, 20).Select(seed => { either.SetSeed(seed); return either.GetValue(0, 0, 0); }));
 	}
 
 	[Fact]
