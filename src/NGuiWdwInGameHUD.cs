@@ -488,9 +488,8 @@ public class NGuiWdwInGameHUD : MonoBehaviour
                 uilabelZombieCounterLabel.gameObject.SetActive(false);
             }
         }
-        // showInfoTextTime is the time at which the text stops showing. The first frame after
-        // ShowInfoText skips copying the text because the flag is false, and every frame after
-        // that copies it.
+        // showInfoTextTime is the time at which the text stops showing. The text is copied on the
+        // first frame after ShowInfoText only.
         if (showInfoTextTime >= Time.time)
         {
             if (!uilabelInfoText.gameObject.activeSelf)
@@ -501,7 +500,7 @@ public class NGuiWdwInGameHUD : MonoBehaviour
             }
             if (bInfoTextNeedsUpdate)
                 uilabelInfoText.text = showInfoText;
-            bInfoTextNeedsUpdate = true;
+            bInfoTextNeedsUpdate = false;
         }
         else if (uilabelInfoText.gameObject.activeSelf)
         {
@@ -1839,11 +1838,11 @@ public class NGuiWdwInGameHUD : MonoBehaviour
 
     public void ShowInfoText(string _txt, int _timeInSec)
     {
-        // _timeInSec is added to Time.time. The flag is false so the first frame shows the text
-        // without copying it; see hudGameRunning.
+        // _timeInSec is added to Time.time. The flag makes the next frame copy the text; see
+        // hudGameRunning.
         showInfoText = Localization.Get(_txt);
         showInfoTextTime = Time.time + _timeInSec;
-        bInfoTextNeedsUpdate = false;
+        bInfoTextNeedsUpdate = true;
     }
 
     private void HandleWorldChanged(World _world)

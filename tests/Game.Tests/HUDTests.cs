@@ -93,8 +93,9 @@ public class HUDTests
 		Assert.True(label.gameObject.activeSelf);
 
 		scene.HUD.ShowInfoText("ttNewJournalEntry", 2);
-		TestScene.RunFor(1f);
+		EngineLoop.RunFrame();
 		Assert.Equal("New Journal Entry", info.text);
+		TestScene.RunFor(1f);
 		Assert.False(counter.gameObject.activeSelf);
 		TestScene.RunFor(1.5f);
 		Assert.False(info.gameObject.activeSelf);

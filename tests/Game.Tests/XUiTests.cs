@@ -45,7 +45,7 @@ public class XUiTests
 			Assert.Equal(2, grid(scene).Columns);
 			Assert.Equal(2, grid(scene).Grid.maxPerLine);
 		});
-		Assert.Equal(new[] { "No sub command given." }, type(scene, "xuireload"));
+		Assert.Empty(type(scene, "xuireload"));
 		Assert.Equal(4, grid(scene).Grid.maxPerLine);
 	}
 

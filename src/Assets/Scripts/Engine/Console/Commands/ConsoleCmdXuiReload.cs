@@ -34,13 +34,12 @@ All <> are optional parameters, if not specified it will reload all of that type
 
 		public override void Execute(List<string> _params, CommandSenderInfo _senderInfo)
 		{
-			// With no arguments everything is reloaded, and the later else still prints "No sub
-			// command given."
+			// With no arguments everything is reloaded.
 			if (_params.Count == 0)
 			{
 				XUi.Reload(LocalPlayerUI.primaryUI);
 			}
-			if (_params.Count >= 1)
+			else if (_params.Count >= 1)
 			{
 				// Sub commands match case-insensitively. "windowgroup" and "window" both reload by
 				// name through ReloadWindow.
