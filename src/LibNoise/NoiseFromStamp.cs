@@ -649,8 +649,8 @@ namespace LibNoise
                     // The CPU blur runs in place: each cell averages itself with up to eight
                     // neighbours at distances BlurRadius and BlurRadius/2 (from BlurRadius 2, so a
                     // cell never adds itself), with missing neighbours at the edges left out of
-                    // the count. Neighbours earlier in the scan order
-                    // have already been blurred, so results depend on the loop order.
+                    // the count. Neighbours earlier in the scan order have already been blurred,
+                    // so results depend on the loop order.
                     if (BlurRadius > 0 && lastBlurRadius != BlurRadius && cachedHeightMap != null)
                     {
                         lastBlurRadius = BlurRadius;
