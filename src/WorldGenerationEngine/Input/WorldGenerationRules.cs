@@ -132,36 +132,36 @@ namespace WorldGenerationEngine.Input
                 this.random = new WorldGenerationEngine.Utils.RandomNumberGenerator(_seed + _gridPos.ToString().GetHashCode());
             else
                 this.random.SetSeed(_seed + _gridPos.ToString().GetHashCode());
-            Vector2 vector2 = new Vector2((float)_gridPos.x, (float)_gridPos.y);
-            double num1 = 0.0;
+            Vector2 gridPos = new Vector2(_gridPos.x, _gridPos.y);
+            double totalWeight = 0.0;
             foreach(KeyValuePair<string, FilterData> cellRule in this.CellRules)
             {
                 FilterData data = cellRule.Value;
                 // A cell rule pinned to this grid position wins outright, before any weights are
                 // totalled. It is only found if it comes before any earlier pinned match in
                 // iteration order.
-                if (data.HasGridPosition && data.GridPosition == vector2)
-                    return WorldGenerationRules.Instance.CellRules[(string)cellRule.Key];
-                num1 += (double)data.Probability;
+                if (data.HasGridPosition && data.GridPosition == gridPos)
+                    return WorldGenerationRules.Instance.CellRules[cellRule.Key];
+                totalWeight += data.Probability;
             }
             // This returns null when every probability is zero or the dictionary is empty.
-            if (num1 == 0.0)
-                return (CellRule)null;
-            double num2 = 0.0;
+            if (totalWeight == 0.0)
+                return null;
+            double cumulativeWeight = 0.0;
             double draw = this.random.NextDouble();
             foreach (KeyValuePair<string, FilterData> cellRule in this.CellRules)
             {
                 FilterData data = cellRule.Value;
                 // A cumulative weighted pick with one random number for the whole walk. For
                 // example, weights 1 and 1 give cumulative bounds 0.5 and 1.0.
-                num2 += data.Probability / num1;
+                cumulativeWeight += data.Probability / totalWeight;
                 // A key that is missing from the global CellRules is skipped, and its share goes
                 // to later entries. If the last entry is missing, the pick can fall through and
                 // return null.
-                if (draw < num2 && WorldGenerationRules.Instance.CellRules.ContainsKey(cellRule.Key))
-                    return WorldGenerationRules.Instance.CellRules[(string)cellRule.Key];
+                if (draw < cumulativeWeight && WorldGenerationRules.Instance.CellRules.ContainsKey(cellRule.Key))
+                    return WorldGenerationRules.Instance.CellRules[cellRule.Key];
             }
-            return (CellRule)null;
+            return null;
         }
     }
 
@@ -182,21 +182,20 @@ namespace WorldGenerationEngine.Input
                 this.random = new WorldGenerationEngine.Utils.RandomNumberGenerator(_seed + _pos.ToCultureInvariantString().GetHashCode());
             else
                 this.random.SetSeed(_seed + _pos.ToCultureInvariantString().GetHashCode());
-            double num1 = 0.0;
+            double totalWeight = 0.0;
             foreach (KeyValuePair<string, float> hubRule in this.HubRules)
-                num1 += (double)hubRule.Value;
-            if (num1 == 0.0)
-                return (HubRule)null;
-            double num2 = 0.0;
+                totalWeight += hubRule.Value;
+            if (totalWeight == 0.0)
+                return null;
+            double cumulativeWeight = 0.0;
             double draw = this.random.NextDouble();
             foreach (KeyValuePair<string, float> hubRule in this.HubRules)
             {
-                double num3 = (double)hubRule.Value;
-                num2 += num3 / num1;
-                if (draw < num2 && WorldGenerationRules.Instance.HubRules.ContainsKey(hubRule.Key))
+                cumulativeWeight += hubRule.Value / totalWeight;
+                if (draw < cumulativeWeight && WorldGenerationRules.Instance.HubRules.ContainsKey(hubRule.Key))
                     return WorldGenerationRules.Instance.HubRules[hubRule.Key];
             }
-            return (HubRule)null;
+            return null;
         }
 
         public WildernessRule GetRandomWildernessRule(Vector2 _pos, int _seed)
@@ -216,21 +215,20 @@ namespace WorldGenerationEngine.Input
                 this.random = new WorldGenerationEngine.Utils.RandomNumberGenerator(_seed + _pos.ToCultureInvariantString().GetHashCode());
             else
                 this.random.SetSeed(_seed + _pos.ToCultureInvariantString().GetHashCode());
-            double num1 = 0.0;
+            double totalWeight = 0.0;
             foreach (KeyValuePair<string, float> wildernessRule in this.WildernessRules)
-                num1 += (double)wildernessRule.Value;
-            if (num1 == 0.0)
-                return (WildernessRule)null;
-            double num2 = 0.0;
+                totalWeight += wildernessRule.Value;
+            if (totalWeight == 0.0)
+                return null;
+            double cumulativeWeight = 0.0;
             double draw = this.random.NextDouble();
             foreach (KeyValuePair<string, float> wildernessRule in this.WildernessRules)
             {
-                double num3 = (double)wildernessRule.Value;
-                num2 += num3 / num1;
-                if (draw < num2 && WorldGenerationRules.Instance.WildernessRules.ContainsKey(wildernessRule.Key))
+                cumulativeWeight += wildernessRule.Value / totalWeight;
+                if (draw < cumulativeWeight && WorldGenerationRules.Instance.WildernessRules.ContainsKey(wildernessRule.Key))
                     return WorldGenerationRules.Instance.WildernessRules[wildernessRule.Key];
             }
-            return (WildernessRule)null;
+            return null;
         }
     }
 
@@ -274,21 +272,20 @@ namespace WorldGenerationEngine.Input
                 this.random = new WorldGenerationEngine.Utils.RandomNumberGenerator(_seed + _pos.ToCultureInvariantString().GetHashCode());
             else
                 this.random.SetSeed(_seed + _pos.ToCultureInvariantString().GetHashCode());
-            double num1 = 0.0;
+            double totalWeight = 0.0;
             foreach (KeyValuePair<string, FilterData> prefabSpawnRule in this.PrefabSpawnRules)
-                num1 += (double)prefabSpawnRule.Value.Probability;
-            if (num1 == 0.0)
-                return (PrefabSpawnRule)null;
-            double num2 = 0.0;
+                totalWeight += prefabSpawnRule.Value.Probability;
+            if (totalWeight == 0.0)
+                return null;
+            double cumulativeWeight = 0.0;
             double draw = this.random.NextDouble();
             foreach (KeyValuePair<string, FilterData> prefabSpawnRule in this.PrefabSpawnRules)
             {
-                double num3 = (double)prefabSpawnRule.Value.Probability;
-                num2 += num3 / num1;
-                if (draw < num2 && WorldGenerationRules.Instance.PrefabSpawnRules.ContainsKey(prefabSpawnRule.Key))
+                cumulativeWeight += prefabSpawnRule.Value.Probability / totalWeight;
+                if (draw < cumulativeWeight && WorldGenerationRules.Instance.PrefabSpawnRules.ContainsKey(prefabSpawnRule.Key))
                     return WorldGenerationRules.Instance.PrefabSpawnRules[prefabSpawnRule.Key];
             }
-            return (PrefabSpawnRule)null;
+            return null;
         }
     }
 
@@ -307,21 +304,20 @@ namespace WorldGenerationEngine.Input
                 this.random = new WorldGenerationEngine.Utils.RandomNumberGenerator(_seed + _pos.ToCultureInvariantString().GetHashCode());
             else
                 this.random.SetSeed(_seed + _pos.ToCultureInvariantString().GetHashCode());
-            double num1 = 0.0;
+            double totalWeight = 0.0;
             foreach (KeyValuePair<string, FilterData> prefabSpawnRule in this.PrefabSpawnRules)
-                num1 += (double)prefabSpawnRule.Value.Probability;
-            if (num1 == 0.0)
-                return (PrefabSpawnRule)null;
-            double num2 = 0.0;
+                totalWeight += prefabSpawnRule.Value.Probability;
+            if (totalWeight == 0.0)
+                return null;
+            double cumulativeWeight = 0.0;
             double draw = this.random.NextDouble();
             foreach (KeyValuePair<string, FilterData> prefabSpawnRule in this.PrefabSpawnRules)
             {
-                double num3 = (double)prefabSpawnRule.Value.Probability;
-                num2 += num3 / num1;
-                if(draw < num2 && WorldGenerationRules.Instance.PrefabSpawnRules.ContainsKey(prefabSpawnRule.Key))
-                    return WorldGenerationRules.Instance.PrefabSpawnRules[(string)prefabSpawnRule.Key];
+                cumulativeWeight += prefabSpawnRule.Value.Probability / totalWeight;
+                if(draw < cumulativeWeight && WorldGenerationRules.Instance.PrefabSpawnRules.ContainsKey(prefabSpawnRule.Key))
+                    return WorldGenerationRules.Instance.PrefabSpawnRules[prefabSpawnRule.Key];
             }
-            return (PrefabSpawnRule)null;
+            return null;
         }
     }
 
@@ -494,21 +490,21 @@ namespace WorldGenerationEngine.Input
                 // An empty township, zone or biome argument skips that filter. A prefab whose
                 // allowed list is empty also accepts any value. The comparisons use the argument
                 // lowercased.
-                if (_township != null && _township != string.Empty && (_township != "" && (this.p.GetAllowedTownships().Length > 0 && !this.p.GetAllowedTownships().Contains<string>(_township.ToLower()))))
+                if (!string.IsNullOrEmpty(_township) && this.p.GetAllowedTownships().Length > 0 && !this.p.GetAllowedTownships().Contains(_township.ToLower()))
                     return validPrefabs;
-                if (_lotType != null && _lotType != string.Empty && (_lotType != "" && (this.p.GetAllowedZones().Length > 0 && !this.p.GetAllowedZones().Contains<string>(_lotType.ToLower()))))
+                if (!string.IsNullOrEmpty(_lotType) && this.p.GetAllowedZones().Length > 0 && !this.p.GetAllowedZones().Contains(_lotType.ToLower()))
                     return validPrefabs;
-                if (_biomeName != null && _biomeName != string.Empty && (_biomeName != "" && (this.p.GetAllowedBiomes().Length > 0 && !this.p.GetAllowedBiomes().Contains<string>(_biomeName.ToLower()))))
+                if (!string.IsNullOrEmpty(_biomeName) && this.p.GetAllowedBiomes().Length > 0 && !this.p.GetAllowedBiomes().Contains(_biomeName.ToLower()))
                     return validPrefabs;
                 if (_lotSize != new Vector2())
                 {
                     // The prefab must fit the lot in both of its horizontal dimensions against
                     // both lot sides, so it fits whichever way it is rotated. A zero lot size
                     // skips this check.
-                    if (this.p.size.x > (double)_lotSize.x || (double)this.p.size.x > (double)_lotSize.y || ((double)this.p.size.z > (double)_lotSize.x || (double)this.p.size.z > (double)_lotSize.y))
+                    if (this.p.size.x > _lotSize.x || this.p.size.x > _lotSize.y || this.p.size.z > _lotSize.x || this.p.size.z > _lotSize.y)
                         return validPrefabs;
                 }
-                if (this.p.size.y > (double)_maxHeight)
+                if (this.p.size.y > _maxHeight)
                     return validPrefabs;
                 if (_lots != null)
                 {
@@ -518,14 +514,14 @@ namespace WorldGenerationEngine.Input
                     {
                         for (int index = 0; index < _lots.Count; ++index)
                         {
-                            string lot = _lots[index].PrefabInstance.filename.ToLower();
+                            string lotPrefabName = _lots[index].PrefabInstance.filename.ToLower();
                             // The same prefab name, or any two traders, must keep
                             // MinRepeatDistance apart. The comparison is on squared distance, so
                             // 600 means 360000.
-                            if (lot.Equals(this.Name) || (this.Name.Contains("trader") && lot.Contains("trader")))
+                            if (lotPrefabName.Equals(this.Name) || (this.Name.Contains("trader") && lotPrefabName.Contains("trader")))
                             {
                                 float dist = _pos.DistanceSqr(_lots[index].WorldSpawnCenter);
-                                if (dist < (float)(this.MinRepeatDistance * this.MinRepeatDistance))
+                                if (dist < this.MinRepeatDistance * this.MinRepeatDistance)
                                 {
                                     return validPrefabs;
                                 }
@@ -550,10 +546,7 @@ namespace WorldGenerationEngine.Input
             {
                 if (!WorldGenerationRules.Instance.PrefabSpawnRules.ContainsKey(this.Name))
                     return null;
-                PrefabInfo pi = this.getRandomPrefabFromList(this.GetPrefabs(township, lotType, biomeName, lotSize, _maxHeight, lots, pos), pos, seed, township, lotType, biomeName, lotSize, _maxHeight, lots);
-                if( pi != null)
-                    return pi;
-                return null;
+                return this.getRandomPrefabFromList(this.GetPrefabs(township, lotType, biomeName, lotSize, _maxHeight, lots, pos), pos, seed, township, lotType, biomeName, lotSize, _maxHeight, lots);
             }
         }
 
