@@ -308,22 +308,21 @@ namespace WorldGenerationEngine
 				if (currIndex.x < 0 || currIndex.x >= closed.GetLength(0) || currIndex.y < 0 || currIndex.y >= closed.GetLength(1)) { continue; }
 				Socket currSock = socketArray[currIndex.x, currIndex.y];
 
-				var neighbos = normalNeighbors;
-				for (int j = 0; j < neighbos.Count; j++)
+				for (int j = 0; j < normalNeighbors.Count; j++)
 				{
-					Surr suu = neighbos[j];
+					Surr step = normalNeighbors[j];
 					// try looking at all of the 8 possible neighbor tiles
-					Vector2 c_pos = currentNode.position + suu.Point;
+					Vector2 c_pos = currentNode.position + step.Point;
 					Vector2i c_posi = new Vector2i(c_pos);
 					if (c_posi.x < 0 || c_posi.x >= closed.GetLength(0) || c_posi.y < 0 || c_posi.y >= closed.GetLength(1)) { continue; }
-					Socket neightbor = socketArray[c_posi.x, c_posi.y];
+					Socket neighbor = socketArray[c_posi.x, c_posi.y];
 
-					if (neightbor.HasFlag(Socket.TypeFlags.Hub) &&
+					if (neighbor.HasFlag(Socket.TypeFlags.Hub) &&
 						roadFlags == Socket.TypeFlags.Country) continue;
 
 					// Lot cells are closed permanently, so no later neighbor can route through a
 					// building plot.
-					if (neightbor.HasFlag(Socket.TypeFlags.Lot))
+					if (neighbor.HasFlag(Socket.TypeFlags.Lot))
 					{
 						closed[c_posi.x, c_posi.y] = true;
 						continue;
@@ -331,18 +330,18 @@ namespace WorldGenerationEngine
 
 					// construct a new PathNode with the position of our current neighbor and add it to the queue
 
-					int cost = (int)((1f - neightbor.Smoothness / 255f) * 4000f);  // ~ [0 - 4000]
-					cost += (int)((1f - neightbor.PopulationDensity / 255f) * 4000f);   // ~ [0 - 4000]
+					int cost = (int)((1f - neighbor.Smoothness / 255f) * 4000f);  // ~ [0 - 4000]
+					cost += (int)((1f - neighbor.PopulationDensity / 255f) * 4000f);   // ~ [0 - 4000]
 					cost /= 2;
 					float h = currSock.Height;
-					float nh = neightbor.Height;
+					float nh = neighbor.Height;
 					float deltaH = Mathf.Abs(h - nh);
 					// Highways weigh slope 1000 per height unit, while other roads weigh it 300. A
 					// step of 2 adds 2000 or 600.
 					cost += (int)(deltaH * (roadFlags == Socket.TypeFlags.Highway ? 1000 : 300));
 
 					if (roadFlags == Socket.TypeFlags.Highway &&
-						neightbor.HasFlag(Socket.TypeFlags.Water))
+						neighbor.HasFlag(Socket.TypeFlags.Water))
 					{
 						// Highway water cells are set to a flat 4000, which replaces the terrain
 						// and slope cost computed above.
@@ -359,15 +358,15 @@ namespace WorldGenerationEngine
 						// Direction of the step that led into the current node. Any turn away from
 						// it costs 1000, which favors straight runs.
 						norm = (currentNode.position - currentNode.next.position).normalized;
-						if (norm != suu.Point) cost += 1000;
+						if (norm != step.Point) cost += 1000;
 					}
 					else
 					{
 						norm = Vector2.zero;
 					}
 					if(roadFlags != Socket.TypeFlags.Country && 
-						neightbor.HasFlag(Socket.TypeFlags.Road) &&
-						neightbor.ParentSocket == null)
+						neighbor.HasFlag(Socket.TypeFlags.Road) &&
+						neighbor.ParentSocket == null)
 					{
 						// Joining an existing road cell without a parent socket is free, so
 						// non-country routes merge into existing roads. The border penalty below
@@ -376,15 +375,15 @@ namespace WorldGenerationEngine
 					}
 					GetMapBorderNodeCost(socketArray, ref c_posi, ref cost);
 
-					if (suu.Point != Vector2.zero)
+					if (step.Point != Vector2.zero)
 					{
 						// Disable entering water diagonal
 						// Disable going from water diagonal to non-water
-						if (neightbor.HasFlag(Socket.TypeFlags.Water) ||
-							(currSock.HasFlag(Socket.TypeFlags.Water) && !neightbor.HasFlag(Socket.TypeFlags.Water)))
+						if (neighbor.HasFlag(Socket.TypeFlags.Water) ||
+							(currSock.HasFlag(Socket.TypeFlags.Water) && !neighbor.HasFlag(Socket.TypeFlags.Water)))
 						{
 							// Water can only be entered or left straight along an axis.
-							if (suu.Point.x != 0 && suu.Point.y != 0)
+							if (step.Point.x != 0 && step.Point.y != 0)
 							{
 								closed[c_posi.x, c_posi.y] = true;
 								continue;
@@ -392,7 +391,7 @@ namespace WorldGenerationEngine
 
 							// Going into or out of water must also keep the current heading, so
 							// bridges come out as straight lines.
-							if (norm != Vector2.zero && norm != suu.Point)
+							if (norm != Vector2.zero && norm != step.Point)
 							{
 								closed[c_posi.x, c_posi.y] = true;
 								continue;
@@ -564,7 +563,7 @@ namespace WorldGenerationEngine
 			var sizeZ = rotationValue % 2 == 0 ? fullPrefabInfo.size.z : fullPrefabInfo.size.x;
 			// +2 because of border sockets for alignment
 			var sockSize = new Vector2i(Mathf.CeilToInt((sizeX + 2) / 8f), Mathf.CeilToInt((sizeZ + 2) / 8f));
-			var sockPos = new Vector2i((int)lotPlaceCandidate.IndexX, (int)lotPlaceCandidate.IndexY);
+			var sockPos = new Vector2i(lotPlaceCandidate.IndexX, lotPlaceCandidate.IndexY);
 			// For roads on +y or +x, the footprint is shifted back so that its far edge stays on
 			// the candidate socket, which is next to the road.
 			if (rotationRoad == 0) {
@@ -748,18 +747,18 @@ namespace WorldGenerationEngine
 					// When start equals end, nothing is added and Length is 0.
 					while (candidate != PathEnd)
 					{
-						Socket currentIndex;
-						if (!GenerationRules.Instance.TryGetSocketByGridPos(candidate.x, candidate.y, out currentIndex))
+						Socket socket;
+						if (!GenerationRules.Instance.TryGetSocketByGridPos(candidate.x, candidate.y, out socket))
 							break;
 
-						SocketPath.Add(currentIndex);
+						SocketPath.Add(socket);
 						candidate += Normal;
 						if (candidate == PathEnd)
 						{
-							if (!GenerationRules.Instance.TryGetSocketByGridPos(candidate.x, candidate.y, out currentIndex))
+							if (!GenerationRules.Instance.TryGetSocketByGridPos(candidate.x, candidate.y, out socket))
 								break;
 
-							SocketPath.Add(currentIndex);
+							SocketPath.Add(socket);
 						}
 					}
 
@@ -1057,7 +1056,7 @@ namespace WorldGenerationEngine
 			private int roadHash;
 			private int lenModSave;
 
-			private List<Vector2> list1, list2;
+			private List<Vector2> savedPositions, savedDirections;
 
 			public int length = 2;
 			public int maxDist = 100;
@@ -1128,8 +1127,8 @@ namespace WorldGenerationEngine
 				int maxDistance = 100)
 			{
 				roadCache = new List<int>();
-				list1 = new List<Vector2>();
-				list2 = new List<Vector2>();
+				savedPositions = new List<Vector2>();
+				savedDirections = new List<Vector2>();
 				lenModSave = hubRule.StreetGenData.LengthMultiplier;
 				paths = new List<Path>();
 				axiom = startAxiom;
@@ -1162,11 +1161,11 @@ namespace WorldGenerationEngine
 
 							// A blocked or off-grid step leaves the position unchanged, so the
 							// following commands continue from the same cell.
-							if (!GenerationRules.Instance.TryGetSocketByGridPos((int)Mathf.FloorToInt(currentPosition.x), (int)Mathf.FloorToInt(currentPosition.y), out currSocket))
+							if (!GenerationRules.Instance.TryGetSocketByGridPos(Mathf.FloorToInt(currentPosition.x), Mathf.FloorToInt(currentPosition.y), out currSocket))
 							{
 								continue;
 							}
-							if (!GenerationRules.Instance.TryGetSocketByGridPos((int)Mathf.FloorToInt(nextPos.x), (int)Mathf.FloorToInt(nextPos.y), out nextSocket))
+							if (!GenerationRules.Instance.TryGetSocketByGridPos(Mathf.FloorToInt(nextPos.x), Mathf.FloorToInt(nextPos.y), out nextSocket))
 							{
 								continue;
 							}
@@ -1207,8 +1206,8 @@ namespace WorldGenerationEngine
 							movementVector = new Vector2(-movementVector.y, movementVector.x);
 							break;
 						case '[':
-							list1.Add(currentPosition);
-							list2.Add(movementVector);
+							savedPositions.Add(currentPosition);
+							savedDirections.Add(movementVector);
 							// Only one saved multiplier is kept, not a stack, so nested brackets
 							// restore the value saved by the most recent '['.
 							lenModSave = LenMod;
@@ -1216,11 +1215,11 @@ namespace WorldGenerationEngine
 						case ']':
 							// A ']' without a matching '[' would read from an empty list, so the
 							// axiom and rules must keep brackets balanced.
-							currentPosition = list1[list1.Count - 1];
-							movementVector = list2[list2.Count - 1];
+							currentPosition = savedPositions[savedPositions.Count - 1];
+							movementVector = savedDirections[savedDirections.Count - 1];
 							LenMod = lenModSave;
-							list1.RemoveAt(list1.Count - 1);
-							list2.RemoveAt(list2.Count - 1);
+							savedPositions.RemoveAt(savedPositions.Count - 1);
+							savedDirections.RemoveAt(savedDirections.Count - 1);
 							break;
 						default:
 							continue;
