@@ -164,8 +164,7 @@ namespace WorldGenerationEngine
                         // from in the same round.
                         for (int s = 0; s < FilledBiomes[currentBiome].Count; s++)
                         {
-                            int index = s;
-                            Socket socket = FilledBiomes[currentBiome][index];
+                            Socket socket = FilledBiomes[currentBiome][s];
                             // The acceptance threshold rises by 1/8 for each in-grid neighbour. An
                             // unassigned neighbour reached as the k-th in-grid direction is taken
                             // with chance about k/8, and the eighth is always taken. Edge cells

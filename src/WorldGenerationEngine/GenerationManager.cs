@@ -638,13 +638,13 @@ namespace WorldGenerationEngine
                         dir = highways[i].SocketPath[j + 1].Index - highways[i].SocketPath[j].Index;
                         if (dir.x != 0 && dir.y == 0)
                         {
-                            countryRoads.Add(new Path(highways[i].SocketPath[j], GenerationRules.Instance.Sockets[(int)highways[i].SocketPath[j].IndexX, Mathf.Min(GenerationRules.Instance.Sockets.GetLength(1) - MaxRunningSocketThreads, highways[i].SocketPath[j].IndexY + offset)], pCountryRoadSockSize, Socket.TypeFlags.Country));
-                            countryRoads.Add(new Path(highways[i].SocketPath[j], GenerationRules.Instance.Sockets[(int)highways[i].SocketPath[j].IndexX, Mathf.Max(MaxRunningSocketThreads, highways[i].SocketPath[j].IndexY - offset)], pCountryRoadSockSize, Socket.TypeFlags.Country));
+                            countryRoads.Add(new Path(highways[i].SocketPath[j], GenerationRules.Instance.Sockets[highways[i].SocketPath[j].IndexX, Mathf.Min(GenerationRules.Instance.Sockets.GetLength(1) - MaxRunningSocketThreads, highways[i].SocketPath[j].IndexY + offset)], pCountryRoadSockSize, Socket.TypeFlags.Country));
+                            countryRoads.Add(new Path(highways[i].SocketPath[j], GenerationRules.Instance.Sockets[highways[i].SocketPath[j].IndexX, Mathf.Max(MaxRunningSocketThreads, highways[i].SocketPath[j].IndexY - offset)], pCountryRoadSockSize, Socket.TypeFlags.Country));
                         }
                         else if (dir.y != 0 && dir.x == 0)
                         {
-                            countryRoads.Add(new Path(highways[i].SocketPath[j], GenerationRules.Instance.Sockets[Mathf.Min(GenerationRules.Instance.Sockets.GetLength(0) - MaxRunningSocketThreads, highways[i].SocketPath[j].IndexX + offset), (int)highways[i].SocketPath[j].IndexY], pCountryRoadSockSize, Socket.TypeFlags.Country));
-                            countryRoads.Add(new Path(highways[i].SocketPath[j], GenerationRules.Instance.Sockets[Mathf.Max(MaxRunningSocketThreads, highways[i].SocketPath[j].IndexX - offset), (int)highways[i].SocketPath[j].IndexY], pCountryRoadSockSize, Socket.TypeFlags.Country));
+                            countryRoads.Add(new Path(highways[i].SocketPath[j], GenerationRules.Instance.Sockets[Mathf.Min(GenerationRules.Instance.Sockets.GetLength(0) - MaxRunningSocketThreads, highways[i].SocketPath[j].IndexX + offset), highways[i].SocketPath[j].IndexY], pCountryRoadSockSize, Socket.TypeFlags.Country));
+                            countryRoads.Add(new Path(highways[i].SocketPath[j], GenerationRules.Instance.Sockets[Mathf.Max(MaxRunningSocketThreads, highways[i].SocketPath[j].IndexX - offset), highways[i].SocketPath[j].IndexY], pCountryRoadSockSize, Socket.TypeFlags.Country));
 
                         }
                         else if ((dir.y > 0 && dir.x > 0) || (dir.y < 0 && dir.x < 0))
@@ -695,8 +695,7 @@ namespace WorldGenerationEngine
 
 
             Vector2i dir = Vector2i.zero;
-            int res;
-            res = MaxRunningSocketThreads;
+            int margin = MaxRunningSocketThreads;
             int offset = 1;
 
             // The shuffle is seeded, so the same seed visits the roads in the same order and
@@ -713,10 +712,10 @@ namespace WorldGenerationEngine
                     offset = 1;
                     // Keeps candidates 50 sockets inside the grid. The ±1 and ±2 offsets below
                     // therefore stay within the bounds of Sockets.
-                    if (countryRoads[i].SocketPath[j].IndexX >= res &&
-                        countryRoads[i].SocketPath[j].IndexX < GenerationRules.Instance.Sockets.GetLength(0) - res &&
-                        countryRoads[i].SocketPath[j].IndexY >= res &&
-                        countryRoads[i].SocketPath[j].IndexY < GenerationRules.Instance.Sockets.GetLength(1) - res &&
+                    if (countryRoads[i].SocketPath[j].IndexX >= margin &&
+                        countryRoads[i].SocketPath[j].IndexX < GenerationRules.Instance.Sockets.GetLength(0) - margin &&
+                        countryRoads[i].SocketPath[j].IndexY >= margin &&
+                        countryRoads[i].SocketPath[j].IndexY < GenerationRules.Instance.Sockets.GetLength(1) - margin &&
                         !countryRoads[i].SocketPath[j].HasFlag(Socket.TypeFlags.Street) &&
                         !countryRoads[i].SocketPath[j].HasFlag(Socket.TypeFlags.Bridge) &&
                         !countryRoads[i].SocketPath[j].HasFlag(Socket.TypeFlags.Hub))
@@ -729,7 +728,7 @@ namespace WorldGenerationEngine
 
                             // Tries one side of a straight road and then the other. Each side
                             // passes its own orientation value to PlaceRandomPOI.
-                            Lot PlacedLot = SocketUtils.PlaceRandomPOI(GenerationRules.Instance.Sockets[(int)countryRoads[i].SocketPath[j].IndexX, countryRoads[i].SocketPath[j].IndexY + 1], GenerationRules.Instance.Seed, null, 2, "wilderness", "", true, height);
+                            Lot PlacedLot = SocketUtils.PlaceRandomPOI(GenerationRules.Instance.Sockets[countryRoads[i].SocketPath[j].IndexX, countryRoads[i].SocketPath[j].IndexY + 1], GenerationRules.Instance.Seed, null, 2, "wilderness", "", true, height);
                             if (PlacedLot != null)
                             {
                                 // Advances by three times the lot width. For example, a lot 4
@@ -738,7 +737,7 @@ namespace WorldGenerationEngine
                                 lots.Add(PlacedLot);
                                 wildernessPOIs.Add(PlacedLot);
                             }
-                            PlacedLot = SocketUtils.PlaceRandomPOI(GenerationRules.Instance.Sockets[(int)countryRoads[i].SocketPath[j].IndexX, countryRoads[i].SocketPath[j].IndexY - 1], GenerationRules.Instance.Seed, null, 0, "wilderness", "", true, height);
+                            PlacedLot = SocketUtils.PlaceRandomPOI(GenerationRules.Instance.Sockets[countryRoads[i].SocketPath[j].IndexX, countryRoads[i].SocketPath[j].IndexY - 1], GenerationRules.Instance.Seed, null, 0, "wilderness", "", true, height);
                             if (PlacedLot != null)
                             {
                                 // When POIs go on both sides, the larger of the two skips is kept.
@@ -749,14 +748,14 @@ namespace WorldGenerationEngine
                         }
                         else if (dir.y != 0 && dir.x == 0)
                         {
-                            Lot PlacedLot = SocketUtils.PlaceRandomPOI(GenerationRules.Instance.Sockets[countryRoads[i].SocketPath[j].IndexX + 1, (int)countryRoads[i].SocketPath[j].IndexY], GenerationRules.Instance.Seed, null, 1, "wilderness", "", true, height);
+                            Lot PlacedLot = SocketUtils.PlaceRandomPOI(GenerationRules.Instance.Sockets[countryRoads[i].SocketPath[j].IndexX + 1, countryRoads[i].SocketPath[j].IndexY], GenerationRules.Instance.Seed, null, 1, "wilderness", "", true, height);
                             if (PlacedLot != null)
                             {
                                 offset = PlacedLot.SizeInSockets.y * 3;
                                 lots.Add(PlacedLot);
                                 wildernessPOIs.Add(PlacedLot);
                             }
-                            PlacedLot = SocketUtils.PlaceRandomPOI(GenerationRules.Instance.Sockets[countryRoads[i].SocketPath[j].IndexX - 1, (int)countryRoads[i].SocketPath[j].IndexY], GenerationRules.Instance.Seed, null, 3, "wilderness", "", true, height);
+                            PlacedLot = SocketUtils.PlaceRandomPOI(GenerationRules.Instance.Sockets[countryRoads[i].SocketPath[j].IndexX - 1, countryRoads[i].SocketPath[j].IndexY], GenerationRules.Instance.Seed, null, 3, "wilderness", "", true, height);
                             if (PlacedLot != null)
                             {
                                 offset = Mathf.Max(offset, PlacedLot.SizeInSockets.y * 3);
@@ -1147,7 +1146,7 @@ namespace WorldGenerationEngine
                     {
                         current++;
                         // BiomeData values are used directly as indexes into BiomeColors.
-                        GenerationRules.Instance.BiomeMap.SetPixel(x, y, (UnityEngine.Color)GameUtils.UIntToColor(BiomeDefinition.BiomeColors[GenerationRules.Instance.BiomeData[x, y]], false));
+                        GenerationRules.Instance.BiomeMap.SetPixel(x, y, GameUtils.UIntToColor(BiomeDefinition.BiomeColors[GenerationRules.Instance.BiomeData[x, y]], false));
                         if (msDisplayTimer.ElapsedMilliseconds >= 2000)
                         {
                             msDisplayTimer.ResetAndRestart();
@@ -1411,16 +1410,16 @@ namespace WorldGenerationEngine
                             if (waterTest)
                             {
 
-                                WaterInfo WI = new WaterInfo();
+                                WaterInfo waterInfo = new WaterInfo();
                                 // Converts to world coordinates centred on the origin. For
                                 // example, in a 8192 world, 4100 becomes 4.
-                                WI.pos = new Vector3i(GenerationRules.Instance.Sockets[x, y].Area.center.x - (GenerationRules.Instance.WorldSize / 2), GenerationRules.Instance.RuleInstance.CurrentTerrainGenerator.WaterLevel, GenerationRules.Instance.Sockets[x, y].Area.center.y - (GenerationRules.Instance.WorldSize / 2));
+                                waterInfo.pos = new Vector3i(GenerationRules.Instance.Sockets[x, y].Area.center.x - (GenerationRules.Instance.WorldSize / 2), GenerationRules.Instance.RuleInstance.CurrentTerrainGenerator.WaterLevel, GenerationRules.Instance.Sockets[x, y].Area.center.y - (GenerationRules.Instance.WorldSize / 2));
                                 // The bounds extend 8 units past the socket area on every side.
-                                WI.minX = GenerationRules.Instance.Sockets[x, y].Area.min.x - 8 - (GenerationRules.Instance.WorldSize / 2);
-                                WI.minZ = GenerationRules.Instance.Sockets[x, y].Area.min.y - 8 - (GenerationRules.Instance.WorldSize / 2);
-                                WI.maxX = GenerationRules.Instance.Sockets[x, y].Area.max.x + 8 - (GenerationRules.Instance.WorldSize / 2);
-                                WI.maxZ = GenerationRules.Instance.Sockets[x, y].Area.max.y + 8 - (GenerationRules.Instance.WorldSize / 2);
-                                GenerationRules.Instance.WaterSources.Add(WI);
+                                waterInfo.minX = GenerationRules.Instance.Sockets[x, y].Area.min.x - 8 - (GenerationRules.Instance.WorldSize / 2);
+                                waterInfo.minZ = GenerationRules.Instance.Sockets[x, y].Area.min.y - 8 - (GenerationRules.Instance.WorldSize / 2);
+                                waterInfo.maxX = GenerationRules.Instance.Sockets[x, y].Area.max.x + 8 - (GenerationRules.Instance.WorldSize / 2);
+                                waterInfo.maxZ = GenerationRules.Instance.Sockets[x, y].Area.max.y + 8 - (GenerationRules.Instance.WorldSize / 2);
+                                GenerationRules.Instance.WaterSources.Add(waterInfo);
                                 GenerationRules.Instance.Sockets[x, y].AddFlag(Socket.TypeFlags.Water);
                             }
                         }
@@ -1647,14 +1646,14 @@ namespace WorldGenerationEngine
                 {
                     for (int i = 0; i < GenerationRules.Instance.WaterSources.Count; i++)
                     {
-                        WaterInfo spawn = GenerationRules.Instance.WaterSources[i];
-                        string currentLine = @"    <Water pos=""" + spawn.pos.x + ", " + spawn.pos.y + ", " + spawn.pos.z + @"""";
+                        WaterInfo water = GenerationRules.Instance.WaterSources[i];
+                        string currentLine = @"    <Water pos=""" + water.pos.x + ", " + water.pos.y + ", " + water.pos.z + @"""";
 
                         // Zero bounds are left out of the XML.
-                        if (spawn.minX != 0) { currentLine = currentLine + @" minx=""" + spawn.minX + @""""; }
-                        if (spawn.maxX != 0) { currentLine = currentLine + @" maxx=""" + spawn.maxX + @""""; }
-                        if (spawn.minZ != 0) { currentLine = currentLine + @" minz=""" + spawn.minZ + @""""; }
-                        if (spawn.maxZ != 0) { currentLine = currentLine + @" maxz=""" + spawn.maxZ + @""""; }
+                        if (water.minX != 0) { currentLine = currentLine + @" minx=""" + water.minX + @""""; }
+                        if (water.maxX != 0) { currentLine = currentLine + @" maxx=""" + water.maxX + @""""; }
+                        if (water.minZ != 0) { currentLine = currentLine + @" minz=""" + water.minZ + @""""; }
+                        if (water.maxZ != 0) { currentLine = currentLine + @" maxz=""" + water.maxZ + @""""; }
 
                         currentLine = currentLine + @"/>";
                         writer.WriteLine(currentLine);

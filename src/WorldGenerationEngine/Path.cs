@@ -287,7 +287,7 @@ namespace WorldGenerationEngine
             bool first = true;
             bool wasBridge = false;
             Lot bridge;
-            Prefab bridgeEndTemplate;
+            Prefab bridgeTemplate;
 
             for (int i = 0; i < SocketPath.Count; i++)
             {
@@ -330,8 +330,8 @@ namespace WorldGenerationEngine
                         SocketPath[i - 1].ForcedFlatten();
 
                         socket.Height = GenerationRules.Instance.RuleInstance.CurrentTerrainGenerator.WaterLevel + 6;
-                        bridgeEndTemplate = GenerationRules.Instance.PrefabDecorator.GetPrefab("rwg_bridge_end_01", false, false, true);
-                        bridge = new Lot(new PrefabInstance(GenerationRules.Instance.PrefabDecorator.GetNextId(), "rwg_bridge_end_01", new Vector3i(bridgePos.x, GenerationRules.Instance.RuleInstance.CurrentTerrainGenerator.WaterLevel - 6, bridgePos.y), rotation, bridgeEndTemplate, 0));
+                        bridgeTemplate = GenerationRules.Instance.PrefabDecorator.GetPrefab("rwg_bridge_end_01", false, false, true);
+                        bridge = new Lot(new PrefabInstance(GenerationRules.Instance.PrefabDecorator.GetNextId(), "rwg_bridge_end_01", new Vector3i(bridgePos.x, GenerationRules.Instance.RuleInstance.CurrentTerrainGenerator.WaterLevel - 6, bridgePos.y), rotation, bridgeTemplate, 0));
 
                         first = false;
                     }
@@ -347,17 +347,17 @@ namespace WorldGenerationEngine
                         else if(rotation == 1)
                             rotation = 3;
 
-                        bridgeEndTemplate = GenerationRules.Instance.PrefabDecorator.GetPrefab("rwg_bridge_end_01", false, false, true);
-                        bridge = new Lot(new PrefabInstance(GenerationRules.Instance.PrefabDecorator.GetNextId(), "rwg_bridge_end_01", new Vector3i(bridgePos.x, GenerationRules.Instance.RuleInstance.CurrentTerrainGenerator.WaterLevel - 6, bridgePos.y), rotation, bridgeEndTemplate, 0));
+                        bridgeTemplate = GenerationRules.Instance.PrefabDecorator.GetPrefab("rwg_bridge_end_01", false, false, true);
+                        bridge = new Lot(new PrefabInstance(GenerationRules.Instance.PrefabDecorator.GetNextId(), "rwg_bridge_end_01", new Vector3i(bridgePos.x, GenerationRules.Instance.RuleInstance.CurrentTerrainGenerator.WaterLevel - 6, bridgePos.y), rotation, bridgeTemplate, 0));
                     }
                     else
                     {
-                        bridgeEndTemplate = GenerationRules.Instance.PrefabDecorator.GetPrefab("rwg_bridge_tile_01", false, false, true);
+                        bridgeTemplate = GenerationRules.Instance.PrefabDecorator.GetPrefab("rwg_bridge_tile_01", false, false, true);
 
                         socket.Height = GenerationRules.Instance.RuleInstance.CurrentTerrainGenerator.WaterLevel - 6;
                         socket.Flatten();
 
-                        bridge = new Lot(new PrefabInstance(GenerationRules.Instance.PrefabDecorator.GetNextId(), "rwg_bridge_tile_01", new Vector3i(bridgePos.x, GenerationRules.Instance.RuleInstance.CurrentTerrainGenerator.WaterLevel - 6, bridgePos.y), rotation, bridgeEndTemplate, 0));
+                        bridge = new Lot(new PrefabInstance(GenerationRules.Instance.PrefabDecorator.GetNextId(), "rwg_bridge_tile_01", new Vector3i(bridgePos.x, GenerationRules.Instance.RuleInstance.CurrentTerrainGenerator.WaterLevel - 6, bridgePos.y), rotation, bridgeTemplate, 0));
                     }
 
                     bridge.SpawnSocketIndex = socket.Index;
@@ -488,7 +488,7 @@ namespace WorldGenerationEngine
                                     {
                                         if (distanceFromRoad <= splatRadius * splatRadius)
                                         {
-                                            GenerationRules.Instance.SplatMap3Data[x, y] = (byte)1;
+                                            GenerationRules.Instance.SplatMap3Data[x, y] = 1;
                                         }
                                     }
 

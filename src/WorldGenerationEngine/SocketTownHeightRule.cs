@@ -66,7 +66,7 @@ namespace WorldGenerationEngine
         /// Height 255 never wins. Ties go to the first height enumerated, and 0 is returned when no
         /// neighbour is inside the grid.
         /// </summary>
-        byte GetMostCommonNeighborHeight(int _x, int _y, byte biome, int radius = 1)
+        byte GetMostCommonNeighborHeight(int _x, int _y, byte height, int radius = 1)
         {
             Socket neighbor;
             Dictionary<byte, int> heightCounts = new Dictionary<byte, int>();
