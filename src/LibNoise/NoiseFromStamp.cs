@@ -576,7 +576,7 @@ namespace LibNoise
                 isDirty = false;
                 if (!supportsComputeShaders)
                 {
-                    // lastStampName is never updated in the code shown, so this reload runs
+                    // lastStampName is only ever reset to "", so this reload runs
                     // whenever stampName is non-empty and the module is dirty or forced.
                     if (lastStampName != stampName && StampManager.AllStamps != null && StampManager.AllStamps.ContainsKey(stampName.ToLower()))
                     {

@@ -36,8 +36,7 @@ namespace LibNoise
 
             List<string> fileExtensionsAllowed = new List<string>() { ".jpg", ".tga", ".png", ".raw", ".r16" };
 
-            string[] _stampPaths = Directory.GetFiles(Utils.GetGameDir("Data/Stamps"), "*.*", SearchOption.TopDirectoryOnly).Where(s => fileExtensionsAllowed.Contains(Path.GetExtension(s))).ToList().ToArray();
-            List<string> stampPaths = _stampPaths.ToList();
+            List<string> stampPaths = Directory.GetFiles(Utils.GetGameDir("Data/Stamps"), "*.*", SearchOption.TopDirectoryOnly).Where(s => fileExtensionsAllowed.Contains(Path.GetExtension(s))).ToList();
 
             for (int i = 0; i < stampPaths.Count; i++)
             {
