@@ -120,7 +120,7 @@ public class AvatarZombie01Controller : AvatarZombieController
 
 		// TELRIRIX Special Attack section for crawlers
 
-		int num2 = 6;
+		int attackIndex = 6;
 
 		// Walk types 4 and 8 are the crawling gaits. Crawlers get their own attack choice, and
 		// door breaking is ignored for them.
@@ -134,15 +134,15 @@ public class AvatarZombie01Controller : AvatarZombieController
 				{
 					// With both arms intact a crawler picks randomly. With one arm left, attack 1
 					// is used for the right arm and attack 2 for the left.
-					num2 = this.entity.rand.RandomRange(1, 3);
+					attackIndex = this.entity.rand.RandomRange(1, 3);
 				}
 				else if (!this.rightArmDismembered)
 				{
-					num2 = 1;
+					attackIndex = 1;
 				}
 				else if (!this.leftArmDismembered)
 				{
-					num2 = 2;
+					attackIndex = 2;
 				}
 				break;
 
@@ -154,33 +154,33 @@ public class AvatarZombie01Controller : AvatarZombieController
 					// left) instead of the normal 1 to 3 range.
 					if (this.entity.IsBreakingDoors)
 					{
-						num2 = this.entity.rand.RandomRange(4, 6);
+						attackIndex = this.entity.rand.RandomRange(4, 6);
 					}
 					else
 					{
-						num2 = this.entity.rand.RandomRange(1, 4);
+						attackIndex = this.entity.rand.RandomRange(1, 4);
 					}
 				}
 				else if (!this.rightArmDismembered)
 				{
 					if (this.entity.IsBreakingDoors)
 					{
-						num2 = 4;
+						attackIndex = 4;
 					}
 					else
 					{
-						num2 = 1;
+						attackIndex = 1;
 					}
 				}
 				else if (!this.leftArmDismembered)
 				{
 					if (this.entity.IsBreakingDoors)
 					{
-						num2 = 5;
+						attackIndex = 5;
 					}
 					else
 					{
-						num2 = 2;
+						attackIndex = 2;
 					}
 				}
 				break;
@@ -188,7 +188,7 @@ public class AvatarZombie01Controller : AvatarZombieController
 
 		#endregion
 
-		SetInt("Attack", num2);
+		SetInt("Attack", attackIndex);
 		SetTrigger("AttackTrigger");
 	}
 
@@ -222,8 +222,8 @@ public class AvatarZombie01Controller : AvatarZombieController
 		base.ResetAnimations();
 		// Layers 1 and 2 are forced back to their "None" state at time 0. base.ResetAnimations
 		// runs first.
-		anim.Play("None", 1, 0f);
-		anim.Play("None", 2, 0f);
+		anim.Play("None", cOverrideLayerIndex, 0f);
+		anim.Play("None", cFullBodyLayerIndex, 0f);
 	}
 
 	protected override void updateSpineRotation()
@@ -243,11 +243,11 @@ public class AvatarZombie01Controller : AvatarZombieController
 		// state it clears itself.
 		suppressPainLayer =
 			suppressPainLayer
-			&& (anim.IsInTransition(2) || currentFullBodyOverlayLayer.fullPathHash != 0);
-		anim.SetLayerWeight(1, 1f);
+			&& (anim.IsInTransition(cFullBodyLayerIndex) || currentFullBodyOverlayLayer.fullPathHash != 0);
+		anim.SetLayerWeight(cOverrideLayerIndex, 1f);
 		// Layer 2 (the full-body hit overlay) is muted while suppressed or while any stun is
 		// active, so pain clips do not fight the stun or the crawl transition.
-		anim.SetLayerWeight(2, suppressPainLayer || entity.bodyDamage.CurrentStun != 0 ? 0 : 1);
+		anim.SetLayerWeight(cFullBodyLayerIndex, suppressPainLayer || entity.bodyDamage.CurrentStun != 0 ? 0 : 1);
 		#endregion
 		// Layer 3 is optional in this controller. The weight is only set when the animator
 		// actually has it.
@@ -260,10 +260,10 @@ public class AvatarZombie01Controller : AvatarZombieController
 	protected override void updateLayerStateInfo()
 	{
 		currentBaseState = anim.GetCurrentAnimatorStateInfo(0);
-		currentOverrideLayer = anim.GetCurrentAnimatorStateInfo(1);
+		currentOverrideLayer = anim.GetCurrentAnimatorStateInfo(cOverrideLayerIndex);
 		// Unlike the base class, this controller reads the full-body overlay from layer 2, which
 		// matches the layer weighted above.
-		currentFullBodyOverlayLayer = anim.GetCurrentAnimatorStateInfo(2);
+		currentFullBodyOverlayLayer = anim.GetCurrentAnimatorStateInfo(cFullBodyLayerIndex);
 		if (anim.layerCount > 3)
 		{
 			currentAdditiveLayer = anim.GetCurrentAnimatorStateInfo(3);
@@ -331,7 +331,7 @@ public class AvatarZombie01Controller : AvatarZombieController
 	protected void SpawnLimbGore(Transform parent, string path, bool restoreState)
 	{
 		// No anchor means no gore. The limb is still hidden by the caller.
-		if (!(parent != null))
+		if (parent == null)
 		{
 			return;
 		}
@@ -440,7 +440,7 @@ public class AvatarZombie01Controller : AvatarZombieController
 		#region Crawler
 		// Becoming a crawler is one-way and only happens once. It is skipped if the entity already
 		// walks with type 4.
-		if (!isCrawler && ((int)entity.GetWalkType() != 4))
+		if (!isCrawler && entity.GetWalkType() != 4)
 		{
 			isCrawler = true;
 			SetInt("WalkType", 4);
@@ -452,7 +452,6 @@ public class AvatarZombie01Controller : AvatarZombieController
 			bBlockLookPosition = false;
 			// Starts the 2 second window used by StartAnimationHit and LateUpdate.
 			crawlerTime = Time.time;
-			bBlockLookPosition = false;
 			// Mutes layer 2 until it settles (see setLayerWeights).
 			suppressPainLayer = true;
 		}
@@ -464,7 +463,7 @@ public class AvatarZombie01Controller : AvatarZombieController
 		#region Crawler
 		// Only legs cripple. It is skipped when already crippled or when the walk type is already
 		// 5 (crippled) or 4 (crawling), so a crawler never falls back to limping.
-		if (_bodyPart.IsLeg() && !isCrippled && ((int)entity.GetWalkType() != 5) && ((int)entity.GetWalkType() != 4))
+		if (_bodyPart.IsLeg() && !isCrippled && entity.GetWalkType() != 5 && entity.GetWalkType() != 4)
 		{
 			isCrippled = true;
 			SetInt("WalkType", 5);

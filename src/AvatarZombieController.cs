@@ -49,15 +49,15 @@ public class AvatarZombieController : AvatarBipedController, IOnAnimatorIKCallba
 
     protected override void setLayerWeights()
     {
-        anim.SetLayerWeight(1, 1f);
-        anim.SetLayerWeight(2, 0f);
+        anim.SetLayerWeight(cOverrideLayerIndex, 1f);
+        anim.SetLayerWeight(cFullBodyLayerIndex, 0f);
         anim.SetLayerWeight(3, 1f);
     }
 
     protected override void updateLayerStateInfo()
     {
         currentBaseState = anim.GetCurrentAnimatorStateInfo(0);
-        currentOverrideLayer = anim.GetCurrentAnimatorStateInfo(1);
+        currentOverrideLayer = anim.GetCurrentAnimatorStateInfo(cOverrideLayerIndex);
         // The base class treats layer 3 as the full-body overlay, and IsAnimationHitRunning
         // depends on this. Subclasses that move it must override both.
         currentFullBodyOverlayLayer = anim.GetCurrentAnimatorStateInfo(3);
@@ -78,7 +78,7 @@ public class AvatarZombieController : AvatarBipedController, IOnAnimatorIKCallba
         // Once the hit clip is actually playing and layer 2 is not mid-transition, HitBodyPart is
         // cleared. Otherwise the animator would keep re-entering the hit. This also re-enables
         // looking.
-        if (!anim.IsInTransition(2) && anim.GetInteger("HitBodyPart") != 0 && IsAnimationHitRunning())
+        if (!anim.IsInTransition(cFullBodyLayerIndex) && anim.GetInteger("HitBodyPart") != 0 && IsAnimationHitRunning())
         {
             SetInt("HitBodyPart", 0);
             SetBool("isCritical", false);

@@ -58,7 +58,7 @@ public class AvatarZombieUMAController : AvatarZombie01Controller
         {
             // The item's current euler angles are kept through reparenting, then replaced by the
             // hold-type offset below.
-            Vector3 localEulerAngles = ((rightHandItemTransform != null) ? rightHandItemTransform.localEulerAngles : Vector3.zero);
+            Vector3 localEulerAngles = rightHandItemTransform.localEulerAngles;
             rightHandItemTransform.parent = rightHand;
             rightHandItemTransform.localPosition = Vector3.zero;
             rightHandItemTransform.localEulerAngles = localEulerAngles;
@@ -129,17 +129,17 @@ public class AvatarZombieUMAController : AvatarZombie01Controller
     /// </summary>
     private void CollapseLimb(Transform t)
     {
-        foreach (CharacterJoint componentsInChild in t.GetComponentsInChildren<CharacterJoint>())
+        foreach (CharacterJoint joint in t.GetComponentsInChildren<CharacterJoint>())
         {
-            Destroy(componentsInChild);
+            Destroy(joint);
         }
-        foreach (Rigidbody componentsInChild2 in t.GetComponentsInChildren<Rigidbody>())
+        foreach (Rigidbody rigidbody in t.GetComponentsInChildren<Rigidbody>())
         {
-            Destroy(componentsInChild2);
+            Destroy(rigidbody);
         }
-        foreach (Collider componentsInChild3 in t.GetComponentsInChildren<Collider>())
+        foreach (Collider collider in t.GetComponentsInChildren<Collider>())
         {
-            Destroy(componentsInChild3);
+            Destroy(collider);
         }
         t.localScale = Vector3.zero;
     }
@@ -156,10 +156,10 @@ public class AvatarZombieUMAController : AvatarZombie01Controller
                     headDismembered = true;
                     // The expression player is removed with the head so it no longer drives the
                     // face bones of a collapsed head.
-                    ExpressionPlayer component = bipedTransform.GetComponent<ExpressionPlayer>();
-                    if (component != null)
+                    ExpressionPlayer expressionPlayer = bipedTransform.GetComponent<ExpressionPlayer>();
+                    if (expressionPlayer != null)
                     {
-                        Destroy(component);
+                        Destroy(expressionPlayer);
                     }
                     // The limb is collapsed first and gore is spawned afterwards. SpawnLimbGore
                     // copies the anchor's scale as it is at that moment.
