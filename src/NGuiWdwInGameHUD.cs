@@ -519,40 +519,40 @@ public class NGuiWdwInGameHUD : MonoBehaviour
     {
         if (GameStats.GetBool(EnumGameStats.ZombieHordeMeter) && gameManager != null && gameManager.World != null && gameManager.World.aiDirector != null)
         {
-            Vector2i lastResolution2 = new Vector2i(Screen.width, Screen.height);
-            if (lastResolution != lastResolution2)
+            Vector2i resolution = new Vector2i(Screen.width, Screen.height);
+            if (lastResolution != resolution)
             {
-                lastResolution = lastResolution2;
+                lastResolution = resolution;
                 boxStyle = new GUIStyle(GUI.skin.box);
-                int num10;
+                int fontSize;
                 // Above 1200 pixels high the font scales with the screen: 1440 / 90 gives 16.
                 // Below that it stays at 13. The box is font+10 high and font*21 wide, so 16 gives
                 // 26 by 336. The style is rebuilt only when the resolution changes.
-                if (lastResolution2.y > 1200)
+                if (resolution.y > 1200)
                 {
-                    num10 = lastResolution2.y / 90;
+                    fontSize = resolution.y / 90;
                 }
                 else
                 {
-                    num10 = 13;
+                    fontSize = 13;
                 }
-                boxStyle.fontSize = num10;
-                boxAreaHeight = num10 + 10;
-                boxAreaWidth = num10 * 21;
+                boxStyle.fontSize = fontSize;
+                boxAreaHeight = fontSize + 10;
+                boxAreaWidth = fontSize * 21;
             }
             // playerEntity is used without a null check here; this relies on the player existing
             // while the game state is Game.
-            Vector3i vector3i2 = World.worldToBlockPos(playerEntity.GetPosition());
-            int num2 = World.toChunkXZ(vector3i2.x);
-            int num3 = World.toChunkXZ(vector3i2.z);
+            Vector3i blockPos = World.worldToBlockPos(playerEntity.GetPosition());
+            int chunkX = World.toChunkXZ(blockPos.x);
+            int chunkZ = World.toChunkXZ(blockPos.z);
             int playersTriggeringSpawn;
-            float num = gameManager.World.aiDirector.GetHeatValueForBlockPos(vector3i2, out playersTriggeringSpawn);
+            float heat = gameManager.World.aiDirector.GetHeatValueForBlockPos(blockPos, out playersTriggeringSpawn);
             // Heat of 80 or more draws red, 50 or more yellow, and anything lower green.
-            if (num >= 80f)
+            if (heat >= 80f)
             {
                 GUI.color = Color.red;
             }
-            else if (num >= 50f)
+            else if (heat >= 50f)
             {
                 GUI.color = Color.yellow;
             }
@@ -560,13 +560,7 @@ public class NGuiWdwInGameHUD : MonoBehaviour
             {
                 GUI.color = Color.green;
             }
-            GUI.Box(new Rect(14f, (float)(Screen.height / 2 - 30), (float)boxAreaWidth, (float)boxAreaHeight), string.Format("Heat chunk {0} {1}, {2}%, {3} events", new object[]
-            {
-            num2,
-            num3,
-            num.ToCultureInvariantString("F2"),
-            playersTriggeringSpawn
-            }), boxStyle);
+            GUI.Box(new Rect(14f, Screen.height / 2 - 30, boxAreaWidth, boxAreaHeight), string.Format("Heat chunk {0} {1}, {2}%, {3} events", chunkX, chunkZ, heat.ToCultureInvariantString("F2"), playersTriggeringSpawn), boxStyle);
         }
     }
 
@@ -840,9 +834,9 @@ public class NGuiWdwInGameHUD : MonoBehaviour
             }
             // The ray start is pushed 0.1 forward so it does not hit the player's own collider.
             ray.origin = ray.origin + ray.direction.normalized * 0.1f;
-            float num = Utils.FastMax(Utils.FastMax(Constants.cDigAndBuildDistance, Constants.cCollectItemDistance), 30f);
+            float maxDistance = Utils.FastMax(Utils.FastMax(Constants.cDigAndBuildDistance, Constants.cCollectItemDistance), 30f);
             int layerMask = 69;
-            if (Voxel.Raycast(gameManager.World, ray, num, -555528213, layerMask, 0f))
+            if (Voxel.Raycast(gameManager.World, ray, maxDistance, -555528213, layerMask, 0f))
             {
                 Transform hitRootTransform = GameUtils.GetHitRootTransform(Voxel.voxelRayHitInfo.tag, Voxel.voxelRayHitInfo.transform);
                 if (hitRootTransform != null)

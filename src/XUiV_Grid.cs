@@ -129,7 +129,7 @@ public class XUiV_Grid : XUiView
         Grid.cellWidth = CellWidth;
         Grid.cellHeight = CellHeight;
         uiTransform.localScale = Vector3.one;
-        uiTransform.localPosition = new Vector3((float)position.x, (float)position.y, 0f);
+        uiTransform.localPosition = new Vector3(position.x, position.y, 0f);
 
     }
 
@@ -182,9 +182,7 @@ public class XUiV_Grid : XUiView
         bool flag = base.ParseAttribute(attribute, value, _parent);
         if (!flag)
         {
-            string s = attribute;
-
-            switch (s)
+            switch (attribute)
             {
                 case "cols":
                     // int.Parse throws on empty or non-integer values in the layout file.
