@@ -31,7 +31,7 @@ public class Blinking : LightState
 			lightLOD.SwitchOnOff (switchedOn);
 			// Each toggle waits 1/StateRate seconds. A StateRate of 2 gives 0.5 s on and 0.5 s
 			// off.
-			yield return new WaitForSeconds (1.0f / (float)lightLOD.StateRate);
+			yield return new WaitForSeconds (1.0f / lightLOD.StateRate);
 		}
 	}
 

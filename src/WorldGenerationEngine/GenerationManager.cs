@@ -607,7 +607,7 @@ namespace WorldGenerationEngine
             int offsetr = Mathf.RoundToInt(40 * (GenerationRules.Instance.WorldSize / 8192.0f));
             // Caps the number of player spawns. For example, 8192 × 0.0057 = 46.7, which rounds up
             // to 47.
-            int counts = (int)(Mathf.CeilToInt(GenerationRules.Instance.WorldSize * 0.0057f));
+            int counts = Mathf.CeilToInt(GenerationRules.Instance.WorldSize * 0.0057f);
             countryRoads = new List<Path>();
 
             GenerationRules.Instance.PlayerSpawns = new List<PlayerSpawn>();
